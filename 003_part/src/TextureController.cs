@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class TextureController : MonoBehaviour
+{
+    public UIPanel m_Anchorn;
+
+    private void Awake()
+    {
+        // Reset runs before from.y is changed, so the tween restarts at its old start point.
+        gameObject.GetComponent<TweenPosition>().ResetToBeginning();
+
+        var height = m_Anchorn.height;
+        var panelHeight = GetComponent<UITexture>().height;
+        var localScale = this.transform.localScale.y;
+
+        // Half the overflow of the scaled texture past the panel, e.g. scale 1, texture 1200,
+        // panel 800 gives a start y of 200.
+        float move = ((localScale * panelHeight) - height) / 2;
+        gameObject.GetComponent<TweenPosition>().from.y = move;
+    }
+}
