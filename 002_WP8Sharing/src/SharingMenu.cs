@@ -15,7 +15,7 @@ namespace WP8Sharing
     {
         public static void ShareText(string text)
         {
-            
+            new ShareStatusTask { Status = text }.Show();
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace WP8Sharing
         /// </summary>
         public static void ShareLink(string title, string link, string message)
         {
-            
+            new ShareLinkTask { Title = title, LinkUri = new System.Uri(link, System.UriKind.Absolute), Message = message }.Show();
         }
     }
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using BRANOLIO.Extensions.UnityEngine;
-using BRANOLIO.Extensions.System;
 using System;
 using Prime31;
 using System.Linq;

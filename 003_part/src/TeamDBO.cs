@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using P31RestKit;
 
 [Serializable]
 public class TeamDBO : DBO, IEquatable<TeamDBO>

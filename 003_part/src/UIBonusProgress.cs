@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 
-using BRANOLIO;
 using BRANOLIO.Extensions.UnityEngine;
 
 public class UIBonusProgress : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using BRANOLIO;
 using BRANOLIO.Extensions.UnityEngine;
 
 public class UIBonusProgressMainMenu : MonoBehaviour

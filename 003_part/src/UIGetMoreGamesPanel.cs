@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using UnityEngine;
 
 using Prime31;
-using Tweaker.Core;
 using BRANOLIO.Extensions.UnityEngine;
 
 /// <summary>

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using P31;
 using BRANOLIO.Extensions.UnityEngine;
-using BRANOLIO.Extensions.UnityEngine.UI;
 
 [RequireComponent(typeof(AudioSource))]
 public class UIQuizPanel : UISlidingPanel
