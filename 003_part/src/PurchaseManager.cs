@@ -81,15 +81,11 @@ public class PurchaseManager : MonoBehaviour
 			newPoint.m_SpriteName = purchase["Sprite_Name"].ToString();
 			newPoint.m_Description = purchase["Purchase_Description"].ToString();
 			//Dimensiones del sprite
-			newPoint.m_SpriteDimensions.x = int.Parse(purchase["Sprite_Dimension_Height"].ToString());
-			// Both axes read "Sprite_Dimension_Height", so the size always comes out square, e.g.
-			// a height of 64 gives 64x64.
+			newPoint.m_SpriteDimensions.x = int.Parse(purchase["Sprite_Dimension_Width"].ToString());
 			newPoint.m_SpriteDimensions.y = int.Parse(purchase["Sprite_Dimension_Height"].ToString());
 			//La posicion del sprite
 			newPoint.m_SpritePosition.x = float.Parse(purchase["Sprite_Position_X"].ToString());
-			// Both axes read "Sprite_Position_X", so the sprite always sits on the diagonal, e.g.
-			// an X of 12 gives (12, 12).
-			newPoint.m_SpritePosition.y = float.Parse(purchase["Sprite_Position_X"].ToString());
+			newPoint.m_SpritePosition.y = float.Parse(purchase["Sprite_Position_Y"].ToString());
 			//Los numeros llegan de 1-255 y tenemos que pasar a 0-1 para asignarlos a Color
 			newPoint.m_SaleColor.r = float.Parse(purchase["Sprite_Rgba_R"].ToString())/255f;
 			newPoint.m_SaleColor.g = float.Parse(purchase["Sprite_Rgba_G"].ToString())/255f;

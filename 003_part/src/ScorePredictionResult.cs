@@ -222,8 +222,7 @@ public class ScorePredictionResult
 			{
 				num = 0;
 			}
-			// BetUrl is read from the home-team id key, not from the urlBanner key.
-			string betUrl = json[ScorePredictionResult.LocalTeamJsonProperty].ToString();
+			string betUrl = json[ScorePredictionResult.BetUrlJsonProperty].ToString();
 			int localTeam = int.Parse(json[ScorePredictionResult.LocalTeamJsonProperty].ToString());
 			int visitingTeam = int.Parse(json[ScorePredictionResult.VisitingTeamJsonProperty].ToString());
 			// float.Parse uses the current culture, so the decimal separator expected in the odds
