@@ -62,7 +62,7 @@ public class QuizGUI : MonoBehaviour
 
 
     protected LocalStorage _localStorage;
-	protected MivobexBackend _backend;
+	protected QuizlyBackend _backend;
 	protected List<Achievement> _popupAchievements = new List<Achievement>();
 	public UISlidingPanel _previousPanel = null;
 	public UISlidingPanel _currentPanel = null;
@@ -123,7 +123,7 @@ public class QuizGUI : MonoBehaviour
 
     public List<int> m_SharedBonusId;
 
-    public MivobexBackend GetBackend()
+    public QuizlyBackend GetBackend()
     {
         return _backend;
     }
@@ -135,7 +135,7 @@ public class QuizGUI : MonoBehaviour
         _localStorage.DeleteURLSettings();
         _localStorage.SetLastURL(URL);      
 
-        _backend = new MivobexBackend(URL, _localStorage, new BackendRPC(BackendPublicKey), this.m_SystemVersion ,string.Empty);
+        _backend = new QuizlyBackend(URL, _localStorage, new BackendRPC(BackendPublicKey), this.m_SystemVersion ,string.Empty);
         AccountCreationPanel.Backend = _backend;
         PopUpFBLogIn.Backend = _backend;
         SplashScreenPanel.Backend = _backend;
@@ -953,6 +953,11 @@ public class QuizGUI : MonoBehaviour
     {        
         ScorePredictionResultPanel.MountScene = true;
         CoroutineExtensions.BeginCoroutine(MonoBehaviourSingleton<AutoFade>.Instance.Fade(LoadScorePredictionResultPanel(null)));       
+    }
+
+    public void LoadErrorPanel(JsonError error)
+    {
+        LoadErrorPanel(error, null, null);
     }
 
     public void LoadErrorPanel(JsonError error, Action closeAction)

@@ -221,6 +221,29 @@ public class UIMainMenuPanel : UISlidingPanel
         }
     }
 
+    /// <summary>
+    /// Shows the week around date (the server's day when there is none) with the points of each
+    /// day of it.
+    /// </summary>
+    public void SetCalendarInformation(CalendarInformation calendar, DayOfWeek firstDayOfWeek, DateTime? date)
+    {
+        _calendarInformation = calendar;
+        CalendarWeek.FirstDayOfWeek = firstDayOfWeek;
+        CalendarWeek.Date = date ?? calendar.ServerTime;
+
+        DateTime firstShown = CalendarWeek.Date.Date.AddDays(-((7 + CalendarWeek.Date.DayOfWeek - CalendarWeek.GetFirstDayOfWeek().DayOfWeek) % 7));
+        foreach (DayInformation day in calendar.Days)
+        {
+            // A day of another week would land on the slot of its weekday, so only the shown
+            // seven days are set.
+            if (day.ServerDate.Date >= firstShown && day.ServerDate.Date < firstShown.AddDays(7))
+            {
+                CalendarWeek.SetPointsNote(day.ServerDate, string.Format(Localization.Get(CalendarScoreString), day.Score));
+            }
+        }
+        CalendarWeek.ApplyChanges();
+    }
+
     override public void Show ( float time ) {        
         // The panel tween starts inside the coroutine, after the bars, so Show returns at once
         // while the sections keep mounting.

@@ -97,7 +97,7 @@ public class UIScorePanel : UISlidingPanel
 
     #region Public members
 
-    public MivobexBackend Backend { get; set; }
+    public QuizlyBackend Backend { get; set; }
     public QuizGUI QuizManager { get; set; }
 
     #endregion

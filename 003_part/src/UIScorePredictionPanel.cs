@@ -9,7 +9,7 @@ public class UIScorePredictionPanel : UISlidingPanel
 	public delegate void OnPredictionCancelledDelegate();
 	public delegate void OnPredictionErrorDelegate(JsonError error);
 
-	public MivobexBackend Backend;
+	public QuizlyBackend Backend;
 	public SkinManager m_SkinManager;
 
 	public string MatchNumberLocalizationKey;
@@ -231,12 +231,12 @@ public class UIScorePredictionPanel : UISlidingPanel
 			Debug.Log("SendScorePrediction");
 			Backend.SendScorePrediction(
 				new ScorePrediction(_matchInformation.BetId, Team1Score.Goals, Team2Score.Goals),
-				new MivobexBackend.OnScorePredictionSent(delegate(ScorePrediction p) {
+				new QuizlyBackend.OnScorePredictionSent(delegate(ScorePrediction p) {
 					if (OnPredictionSent != null) {
 						OnPredictionSent();
 					}
 				}),
-				new MivobexBackend.OnScorePredictionError(delegate(ScorePrediction p, JsonError error) {
+				new QuizlyBackend.OnScorePredictionError(delegate(ScorePrediction p, JsonError error) {
 					if (OnPredictionError != null) {
 						OnPredictionError(error);
 					}

@@ -19,7 +19,7 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 	public event OnErrorDelegate OnError;
 
 	public QuizGUI QuizManager { get; set; }
-	public MivobexBackend Backend { get; set; }
+	public QuizlyBackend Backend { get; set; }
 	public bool MountScene { get; set; }
 
 	public string GuessedPredictionsLocalizationKey;
@@ -358,12 +358,12 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 		// capture it.
 		postFacebook = new Action(delegate() {
 			Backend.SetPost(PostReason.ShareScorePredictionResultInFacebook, 
-			                new MivobexBackend.OnSettedPost(delegate() {
+			                new QuizlyBackend.OnSettedPost(delegate() {
 				// A successful backend post disables the share button until the next show.
 				FacebookButton.isEnabled = false;
 				Debug.Log("SE HA POSTEADO EL RECORD EN FACEBOOK");
 			}),
-			                new MivobexBackend.OnSettedPostError(delegate(JsonError error) {
+			                new QuizlyBackend.OnSettedPostError(delegate(JsonError error) {
 				// The error panel is given two actions: automatic login, and a fade back to this
 				// panel that repeats the post once the fade finishes.
 				QuizManager.LoadErrorPanel(error, new Action(QuizManager.LoginAutomatically), 

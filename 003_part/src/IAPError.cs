@@ -1,0 +1,15 @@
+/// <summary>
+/// Store errors as the game groups them.
+/// </summary>
+public enum IAPError
+{
+	BillingServiceNotInitialized,
+	BillingServiceUnavailable,
+	BillingServiceConfigurationError,
+	ProductAlreadyPurchased,
+	AttemptingToPurchaseUnknownProduct,
+	AttemptingToRetrieveUnknownProduct,
+	MissingProduct,
+	NoProductReturned,
+	CriticalError,
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// One shared component of type T: the scene's own, or else a new one on a new GameObject named
+/// after T. Init runs once, when the instance is first taken.
+/// </summary>
+public class MonoBehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviourSingleton<T>
+{
+	private static T _instance;
+
+	public static T Instance
+	{
+		get
+		{
+			if (_instance == null)
+			{
+				_instance = (T)FindObjectOfType(typeof(T));
+				if (_instance == null)
+				{
+					_instance = new GameObject(typeof(T).Name).AddComponent<T>();
+				}
+				_instance.Init();
+			}
+			return _instance;
+		}
+	}
+
+	protected virtual void Init()
+	{
+	}
+}
