@@ -10,15 +10,15 @@ public class UIDragScore : MonoBehaviour
 	protected int _goals;
 
 	/// <summary>
-	/// Kept within 0..MaxScore by the prediction panel, not here.
+	/// Kept within 0..MaxScore by the prediction panel; a match without a prediction (-1) starts at 0.
 	/// </summary>
 	public int Goals
 	{
 		get { return _goals; }
 		set
 		{
-			_goals = value;
-			GoalsLabel.text = value.ToString();
+			_goals = Mathf.Max(0, value);
+			GoalsLabel.text = _goals.ToString();
 		}
 	}
 }
