@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using GameServerStandIn;
 using UnityEngine;
@@ -32,9 +33,26 @@ public sealed class GameSession : IDisposable
 	public void Start()
 	{
 		PlayerLoop.Reset();
+		ClearStaticEvents(typeof(Unibiller), typeof(IAP));
 		PlayerLoop.ClockSpeed = 4;
 		PlayerLoop.PrefsFile = _prefs;
 		Scene.Load(Path.Combine(s_Dir, "Settings.json"), Url);
+	}
+
+	/// <summary>Starts the game on another device: a new PlayerPrefs file, the same server.</summary>
+	public void StartOnNewDevice()
+	{
+		File.Delete(_prefs);
+		Start();
+	}
+
+	/// <summary>Empties the static events of these types, as a new process of the app starts them.</summary>
+	static void ClearStaticEvents(params Type[] types)
+	{
+		foreach (Type type in types)
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+				if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+					field.SetValue(null, null);
 	}
 
 	public QuizGUI Game

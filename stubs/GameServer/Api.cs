@@ -214,8 +214,13 @@ namespace GameServerStandIn
 			else
 			{
 				string facebookId = FacebookId(body);
+				// A guest moves to the account that has this Facebook user; a registered account cannot take it.
 				if (_users.Any(u => u != user && u.FacebookId == facebookId))
+				{
+					if (!user.Guest)
+						throw new ApiError(JsonStatus.UserAlreadyExist, "UserAlreadyExist");
 					return new { is_already = 1 };
+				}
 				user.FacebookId = facebookId;
 				if (Str(body, "deviceid") != null)
 					user.DeviceId = Str(body, "deviceid");
