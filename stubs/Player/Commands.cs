@@ -150,8 +150,8 @@ public static class Commands
 	}
 
 	/// <summary>
-	/// The screen: every panel active in the hierarchy by path, with the text of its active labels
-	/// indented under it; labels outside any panel are listed under the root.
+	/// The screen: every panel (and pop-up of the root) active in the hierarchy by path, with the
+	/// text of its active labels indented under it; labels outside any panel are listed under the root.
 	/// </summary>
 	public static string Show()
 	{
@@ -180,7 +180,7 @@ public static class Commands
 				continue;
 			string path = relative.Length == 0 ? segment.Value : relative + "/" + segment.Value;
 			IEnumerable<Component> components = all[child];
-			if (components.Any(c => c is UISlidingPanel))
+			if (components.Any(c => c is UISlidingPanel) || (go.transform.parent == null && Scene.IsPopUp(child.name)))
 			{
 				panels.Add(new KeyValuePair<GameObject, string>(child, path));
 				continue;
