@@ -546,7 +546,7 @@ public class QuizGUI : MonoBehaviour
 
     public void PopUpFBError(JsonError error)
     {
-       
+        LoadErrorPanel(error, () => { CoroutineExtensions.BeginCoroutine(ShowPanel(PopUpFBLogIn, PanelTransitionTime, null)); });
     }
     public void GoToOptionsError(JsonError error)
     {
@@ -1061,6 +1061,7 @@ public class QuizGUI : MonoBehaviour
 
         HasFacebook = hasFacebook;
         m_GuestUser = isGuest && !HasFacebook;
+        SetNotifications(enableNotifications);
 
         Debug.LogError("IsGuest: "+isGuest);
         MonoBehaviourSingleton<FacebookConnectionManager>.Instance.OnConnectionSuccessful += OnFacebookConnectionSuccessful;
@@ -1241,7 +1242,11 @@ public class QuizGUI : MonoBehaviour
     }
 
     protected virtual void SetNotifications( bool enabled ){
-
+        PushNotificationsAndroid push = Push_Woosh_Manager.GetComponent<PushNotificationsAndroid>();
+        if ( enabled )
+            push.registerForPushNotifications();
+        else
+            push.unregisterForPushNotifications();
     }
 
     protected virtual bool NextPopup()
