@@ -19,11 +19,12 @@ public sealed class GameSession : IDisposable
 	public readonly string Url;
 	readonly string _prefs = Path.GetTempFileName();
 
-	/// <summary>Starts the server and the game; the game runs until its main menu is shown.</summary>
+	/// <summary>Starts the server and the game on a new device (no Facebook session); the game runs until its main menu is shown.</summary>
 	public GameSession(bool toMenu = true)
 	{
 		Server = new GameServer(Path.Combine(s_Dir, "Data"));
 		Url = "http://127.0.0.1:" + Server.Start(0);
+		FacebookAndroid.logout();
 		Start();
 		if (toMenu)
 			Until(() => Active("MenuPanel"), "the main menu");

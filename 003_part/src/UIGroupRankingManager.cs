@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// List of the player's group rankings, one row per group with the player's position in it;
-/// clicking a row raises OnRankingSelected.
+/// List of the player's group rankings, one row per group with the player's position in it and,
+/// under it, the group's first three players; clicking a row raises OnRankingSelected.
 /// </summary>
 public class UIGroupRankingManager : MonoBehaviour
 {
@@ -40,6 +40,13 @@ public class UIGroupRankingManager : MonoBehaviour
 					GameObject row = NGUITools.AddChild(Grid.gameObject, RowPrefab.gameObject);
 					row.name = ranking.GroupName;
 					row.GetComponent<UILabel>().text = string.Format("{0}. {1}", ranking.PlayerPosition, ranking.GroupName);
+					foreach (UserRanking user in ranking.Rankings)
+					{
+						if (user.CurrentPosition <= 3)
+						{
+							NGUITools.AddChild(row, RowPrefab.gameObject).GetComponent<UILabel>().text = string.Format("{0}. {1} {2}", user.CurrentPosition, user.Nickname, user.CurrentPoints);
+						}
+					}
 					UIEventListener.Get(row).onClick += OnRowClicked;
 					_rows.Add(row, ranking);
 				}

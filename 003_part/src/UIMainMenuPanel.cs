@@ -222,14 +222,14 @@ public class UIMainMenuPanel : UISlidingPanel
     }
 
     /// <summary>
-    /// Shows the week around date (the server's day when there is none) with the points of each
-    /// day of it.
+    /// Shows the week of the server's day, today being the day that starts a game, with the points
+    /// of each day of it and the match note on the day of the match (date) when it is in that week.
     /// </summary>
     public void SetCalendarInformation(CalendarInformation calendar, DayOfWeek firstDayOfWeek, DateTime? date)
     {
         _calendarInformation = calendar;
         CalendarWeek.FirstDayOfWeek = firstDayOfWeek;
-        CalendarWeek.Date = date ?? calendar.ServerTime;
+        CalendarWeek.Date = calendar.ServerTime;
 
         DateTime firstShown = CalendarWeek.Date.Date.AddDays(-((7 + CalendarWeek.Date.DayOfWeek - CalendarWeek.GetFirstDayOfWeek().DayOfWeek) % 7));
         foreach (DayInformation day in calendar.Days)
@@ -240,6 +240,11 @@ public class UIMainMenuPanel : UISlidingPanel
             {
                 CalendarWeek.SetPointsNote(day.ServerDate, string.Format(Localization.Get(CalendarScoreString), day.Score));
             }
+        }
+        for (int i = 0; i < 7; i++)
+        {
+            DateTime shown = firstShown.AddDays(i);
+            CalendarWeek.SetNote(shown, date.HasValue && date.Value.Date == shown ? Localization.Get(MatchLocalizationString) : string.Empty);
         }
         CalendarWeek.ApplyChanges();
     }
