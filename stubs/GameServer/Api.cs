@@ -408,7 +408,7 @@ namespace GameServerStandIn
 		{
 			return user.Quizzes.Where(q => q.Saved && q.Date >= since).Sum(q => q.Points)
 				+ user.Awards.Where(a => a.Date >= since).Sum(a => a.Points)
-				+ user.Predictions.Select(p => new { p, m = _matches.First(m => m.ID == p.MatchId) })
+				+ user.Predictions.Select(p => new { p, m = MatchOf(p) })
 					.Where(x => x.m.Date <= Now && x.m.Date >= since).Sum(x => PredictionPoints(x.m, x.p));
 		}
 
@@ -471,6 +471,11 @@ namespace GameServerStandIn
 
 		// Matches and predictions
 
+		MatchData MatchOf(Prediction p)
+		{
+			return _matches.First(m => m.ID == p.MatchId);
+		}
+
 		static int PredictionPoints(MatchData match, Prediction p)
 		{
 			return (match.LocalScore == p.Local ? 750 : 0) + (match.VisitorScore == p.Visitor ? 750 : 0)
@@ -482,7 +487,7 @@ namespace GameServerStandIn
 			Me(user);
 			MatchData match = _matches.FirstOrDefault(m => m.Date > Now) ?? _matches.Last();
 			Prediction p = user.Predictions.FirstOrDefault(x => x.MatchId == match.ID);
-			bool pending = user.Predictions.Any(x => !x.Seen && _matches.First(m => m.ID == x.MatchId).Date <= Now);
+			bool pending = user.Predictions.Any(x => !x.Seen && MatchOf(x).Date <= Now);
 			return new
 			{
 				match.ID, match.MatchNumber,
@@ -511,7 +516,7 @@ namespace GameServerStandIn
 		/// <summary>The oldest result the player has not seen yet, else the latest one.</summary>
 		object PredictionResult(User user, JObject body)
 		{
-			var played = Me(user).Predictions.Select(p => new { p, m = _matches.First(m => m.ID == p.MatchId) })
+			var played = Me(user).Predictions.Select(p => new { p, m = MatchOf(p) })
 				.Where(x => x.m.Date <= Now).OrderBy(x => x.m.Date).ToList();
 			var result = played.FirstOrDefault(x => !x.p.Seen) ?? played.LastOrDefault();
 			if (result == null)
