@@ -66,7 +66,7 @@ namespace GameServerStandIn
 				{ "/profile/setUserNotifications", (u, b) => { Me(u).Notifications = bool.Parse(Str(b, "notifications")); return new { }; } },
 				{ "/profile/changePasswordUser", (u, b) => { if (string.IsNullOrEmpty(Str(b, "password"))) throw new ApiError(JsonStatus.InvalidPassword, "InvalidPassword"); Me(u).Password = Str(b, "password"); return new { }; } },
 				{ "/profile/resetPassword", (u, b) => { ByEmail(Str(b, "email")).PasswordResets++; return new { }; } },
-				{ "/profile/setDeviceID", (u, b) => { Me(u).DeviceId = Str(b, "deviceid"); return new { }; } },
+				{ "/profile/setDeviceID", (u, b) => { Me(u); return new { }; } },
 				{ "/firstconnection/dailyConnection", (u, b) => { Me(u); return new { }; } },
 				{ "/questions/get", GetQuestions },
 				{ "/questions/saveGameInfo", SaveGame },
@@ -156,7 +156,6 @@ namespace GameServerStandIn
 			if (key == null || key.Length != 32)
 				throw new ApiError(JsonStatus.UnknownError, "InvalidSecretKey");
 			User created = NewUser(key);
-			created.DeviceId = Str(body, "deviceid");
 			return new { userid = created.Id.ToString(), nickname = created.Nickname, avatar = created.Avatar };
 		}
 
@@ -179,8 +178,6 @@ namespace GameServerStandIn
 				if (user.Password == null || user.Password != Str(body, "password"))
 					throw new ApiError(JsonStatus.InvalidPassword, "InvalidPassword");
 			}
-			if (Str(body, "deviceid") != null)
-				user.DeviceId = Str(body, "deviceid");
 			return new
 			{
 				userid = user.Id.ToString(),
@@ -222,8 +219,6 @@ namespace GameServerStandIn
 					return new { is_already = 1 };
 				}
 				user.FacebookId = facebookId;
-				if (Str(body, "deviceid") != null)
-					user.DeviceId = Str(body, "deviceid");
 			}
 			user.Guest = false;
 			return new { username = user.Nickname, email = user.Email ?? "", avatarUrl = user.Avatar ?? "" };

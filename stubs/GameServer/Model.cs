@@ -9,7 +9,7 @@ namespace GameServerStandIn
 	public sealed class User
 	{
 		public int Id;
-		public string SharedKey, Nickname, Avatar, Email, Password, FacebookId, DeviceId, Group;
+		public string SharedKey, Nickname, Avatar, Email, Password, FacebookId, Group;
 		public int TeamId = -1;
 		public bool Guest = true, Notifications = true;
 		public int Coins, Games, PasswordResets;

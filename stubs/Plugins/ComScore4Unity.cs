@@ -9,7 +9,6 @@ public static class ComScore4Unity
 	public class Info
 	{
 		public string CustomerC2;
-		public string PublisherSecret;
 		public string AppName;
 	}
 

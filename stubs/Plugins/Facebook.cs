@@ -65,21 +65,18 @@ public static class FacebookAndroid
 		var facebook = P31Facebook.instance;
 		if (facebook.accessToken == null)
 			facebook.accessToken = facebook.UserId + "|" + Guid.NewGuid().ToString("N");
-		facebook.Permissions.UnionWith(permissions);
 		Debug.Log("Facebook: session opened for " + facebook.UserId + " with " + string.Join(",", permissions));
 		FacebookManager.OnSessionOpened();
 	}
 
 	public static void reauthorizeWithPublishPermissions(string[] permissions, FacebookSessionDefaultAudience defaultAudience)
 	{
-		P31Facebook.instance.Permissions.UnionWith(permissions);
 		Debug.Log("Facebook: publish permissions " + string.Join(",", permissions) + " for " + defaultAudience);
 	}
 
 	public static void logout()
 	{
 		P31Facebook.instance.accessToken = null;
-		P31Facebook.instance.Permissions.Clear();
 		Debug.Log("Facebook: logged out");
 	}
 
@@ -140,7 +137,6 @@ namespace Prime31
 		static P31Facebook s_Instance;
 
 		internal readonly string UserId;
-		internal readonly HashSet<string> Permissions = new HashSet<string>();
 		internal readonly List<object> Requests = new List<object>();
 		internal readonly List<object> Posts = new List<object>();
 		internal int LastId;
