@@ -17,17 +17,10 @@ public class AccountJobTests
 		get { return MonoBehaviourSingleton<Analytics>.Instance.LocalStorage.GetUserId(); }
 	}
 
-	/// <summary>Waits until the root's panel is shown and its buttons listen.</summary>
-	static void Shown(GameSession game, string panel)
-	{
-		game.Until(() => game.Active(panel), panel);
-		game.Wait(1);
-	}
-
 	static void OpenAccountScreen(GameSession game)
 	{
 		game.Do("call QuizManager GoToAccountLinkEditor");
-		Shown(game, "LoginPanel");
+		game.Shown("LoginPanel");
 	}
 
 	/// <summary>Gives the age consent on the account screen and links an e-mail to the current account.</summary>
@@ -36,7 +29,7 @@ public class AccountJobTests
 		OpenAccountScreen(game);
 		game.Do("click QuizManager/LoginPanel/m_AgeButton");
 		game.Do("click QuizManager/LoginPanel/CreateAccountEmailButton");
-		Shown(game, "AccountCreationPanel");
+		game.Shown("AccountCreationPanel");
 		game.Do("type QuizManager/AccountCreationPanel/EmailInput " + email);
 		game.Do("click QuizManager/AccountCreationPanel/OkButton");
 	}
@@ -61,7 +54,7 @@ public class AccountJobTests
 		game.StartOnNewDevice();
 		game.Until(() => game.Active("MenuPanel"), "the menu of a guest on a new device");
 		LinkEmail(game, Email);
-		Shown(game, "ManualLoginPanel");
+		game.Shown("ManualLoginPanel");
 		return owner;
 	}
 
@@ -135,10 +128,10 @@ public class AccountJobTests
 			User owner = ToPasswordScreen(game);
 
 			TypePassword(game, "wrong");
-			Shown(game, "DialogPanel");
+			game.Shown("DialogPanel");
 			Assert.Contains("InvalidPassword", game.Screen);
 			game.Do("click QuizManager/DialogPanel/CloseButton");
-			Shown(game, "ManualLoginPanel");
+			game.Shown("ManualLoginPanel");
 
 			// The game links an e-mail with its own fixed password.
 			TypePassword(game, "1234");
@@ -187,7 +180,7 @@ public class AccountJobTests
 			LinkEmail(game, Email);
 			game.Until(() => game.Active("TeamSelectionPanel"), "the team selection of the e-mail account");
 			game.Do("call QuizManager GoToPopUpFBLogin");
-			Shown(game, "PopUpFBLogIn");
+			game.Shown("PopUpFBLogIn");
 			game.Do("call QuizManager/PopUpFBLogIn OnFacebookButton");
 			game.Until(() => game.Active("TeamSelectionPanel") && !game.Active("PopUpFBLogIn"), "the panel before the pop-up");
 			User user = game.Server.Users.Single(u => u.Email == Email);
@@ -197,9 +190,9 @@ public class AccountJobTests
 			game.Server.Users.First().FacebookId = user.FacebookId;
 			user.FacebookId = null;
 			game.Do("call QuizManager GoToPopUpFBLogin");
-			Shown(game, "PopUpFBLogIn");
+			game.Shown("PopUpFBLogIn");
 			game.Do("call QuizManager/PopUpFBLogIn OnFacebookButton");
-			Shown(game, "DialogPanel");
+			game.Shown("DialogPanel");
 			Assert.Contains("UserAlreadyExist", game.Screen);
 			game.Do("click QuizManager/DialogPanel/CloseButton");
 			game.Until(() => game.Active("PopUpFBLogIn") && !game.Active("DialogPanel"), "the pop-up again");

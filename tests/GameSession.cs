@@ -75,11 +75,18 @@ public sealed class GameSession : IDisposable
 		get { return Commands.Show(); }
 	}
 
-	/// <summary>True when the root's child panel of that name is active.</summary>
+	/// <summary>True when the object at that path under the root (a panel, or a path inside one) is active.</summary>
 	public bool Active(string panel)
 	{
 		GameObject go = GameObject.Find("QuizManager/" + panel);
 		return go != null && go.activeInHierarchy;
+	}
+
+	/// <summary>Waits until the root's panel is shown and its slide-in (which hooks its buttons) is over.</summary>
+	public void Shown(string panel, string what = null)
+	{
+		Until(() => Active(panel), what ?? panel);
+		Wait(1);
 	}
 
 	/// <summary>Runs frames until the condition holds; fails after 30 s of real time.</summary>

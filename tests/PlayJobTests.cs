@@ -11,13 +11,6 @@ using Xunit;
 [Collection("PlayerLoop")]
 public class PlayJobTests
 {
-	/// <summary>Waits until the root's panel is shown and its buttons listen.</summary>
-	static void Shown(GameSession game, string panel)
-	{
-		game.Until(() => game.Active(panel), panel);
-		game.Wait(1);
-	}
-
 	/// <summary>
 	/// Starts a quiz and taps the first answer of every question as soon as it listens, until the
 	/// score screen shows; the animations run faster meanwhile.
@@ -48,7 +41,7 @@ public class PlayJobTests
 		using (GameSession game = new GameSession())
 		{
 			game.Do("call QuizManager GoToTeamSelection -1");
-			Shown(game, "TeamSelectionPanel");
+			game.Shown("TeamSelectionPanel");
 			// OK does nothing until a team is chosen.
 			game.Do("click QuizManager/TeamSelectionPanel/OkButton");
 			game.Wait(1);
@@ -123,7 +116,7 @@ public class PlayJobTests
 
 			// A guest's first game leads to the account screen; staying a guest plays again.
 			game.Do("click QuizManager/ScorePanel/PlayAgainButton");
-			Shown(game, "LoginPanel");
+			game.Shown("LoginPanel");
 			game.Do("click QuizManager/LoginPanel/m_RemainAsGuestButton");
 			game.Until(() => game.Active("QuizPanel"), "the second quiz");
 			Assert.Equal(3, user.Games);
@@ -153,7 +146,7 @@ public class PlayJobTests
 			PlayQuiz(game);
 			game.Wait(1);
 			game.Do("click QuizManager/ScorePanel/NextButton");
-			Shown(game, "LoginPanel");
+			game.Shown("LoginPanel");
 			game.Do("click QuizManager/LoginPanel/m_RemainAsGuestButton");
 
 			game.Until(() => game.Active("MenuPanel/TrophiesPopup"), "the trophy popup");
@@ -187,7 +180,7 @@ public class PlayJobTests
 			game.Until(() => game.Active("MenuPanel"), "the menu");
 
 			game.Do("call QuizManager GoToBonusProgress");
-			Shown(game, "BonusProgressPanel");
+			game.Shown("BonusProgressPanel");
 			const string row = "QuizManager/BonusProgressPanel/BonusProgress/BonusProgressPrefab(Clone)#5";
 			Assert.Contains("BonusProgressPrefab(Clone)#5/LevelLabel: BonusProgress.Completed", game.Screen);
 			UIBonusProgress shared = Commands.Find(row).GetComponent<UIBonusProgress>();
@@ -205,7 +198,7 @@ public class PlayJobTests
 		using (GameSession game = new GameSession())
 		{
 			game.Do("call QuizManager GoToBonusProgress");
-			Shown(game, "BonusProgressPanel");
+			game.Shown("BonusProgressPanel");
 			game.Do("call QuizManager/BonusProgressPanel/BonusProgress/BonusProgressPrefab(Clone) FacebookBonusShare");
 			game.Until(() => game.Active("LoginPanel"), "the account screen");
 			Assert.Empty(game.Server.Users.Last().Posts);

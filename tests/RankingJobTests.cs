@@ -22,31 +22,18 @@ public class RankingJobTests
 		return user;
 	}
 
-	/// <summary>Runs until the panel is active and its slide-in (which hooks its buttons) is over.</summary>
-	static void Open(GameSession game, string panel, string what)
-	{
-		game.Until(() => game.Active(panel), what);
-		game.Wait(1);
-	}
-
-	static bool Shown(string path)
-	{
-		GameObject go = GameObject.Find(path);
-		return go != null && go.activeInHierarchy;
-	}
-
 	[Fact]
 	public void AGuestIsSentToTheAccountScreenAndAPlayerPredictsTheNextMatch()
 	{
 		using (GameSession game = new GameSession())
 		{
 			game.Do("call QuizManager GoToScorePrediction");
-			Open(game, "LoginPanel", "the account screen");
+			game.Shown("LoginPanel", "the account screen");
 			Assert.False(game.Active("ScorePredictionPanel"));
 
 			User user = Register(game);
 			game.Do("call QuizManager GoToScorePredictionSidebar");
-			Open(game, "ScorePredictionPanel", "the prediction panel");
+			game.Shown("ScorePredictionPanel", "the prediction panel");
 			Assert.Contains("Team1: Green Wolves", game.Screen);
 			Assert.Contains("OddsTeam1: 2.40", game.Screen);
 			Assert.Contains("Team1Score/GoalsLabel: 0", game.Screen);
@@ -75,14 +62,14 @@ public class RankingJobTests
 		{
 			User user = Register(game);
 			game.Do("call QuizManager GoToScorePredictionResult");
-			Open(game, "DialogPanel", "the error without a finished prediction");
+			game.Shown("DialogPanel", "the error without a finished prediction");
 			game.Do("click QuizManager/DialogPanel/CloseButton");
 			game.Until(() => game.Active("MenuPanel"), "the menu after the error");
 
 			// The first match ended 2-1: the home goals and the winner are right.
 			user.Predictions.Add(new GameServerStandIn.Prediction { MatchId = 1, Local = 2, Visitor = 0 });
 			game.Do("call QuizManager GoToMenu");
-			Open(game, "ScorePredictionResultPanel", "the result shown on the way to the menu");
+			game.Shown("ScorePredictionResultPanel", "the result shown on the way to the menu");
 			game.Wait(8);
 			Assert.Contains("LocalLabel: 750", game.Screen);
 			Assert.Contains("VisitingLabel: 0", game.Screen);
@@ -102,23 +89,22 @@ public class RankingJobTests
 		{
 			game.Server.Users.First(u => u.Nickname == "Marco").Quizzes.Add(new GameServerStandIn.Quiz { Date = DateTime.UtcNow.AddDays(-62), Saved = true, Points = 1000 });
 			game.Do("call QuizManager GoToRankings");
-			Open(game, "RankingsPanel", "the rankings");
+			game.Shown("RankingsPanel", "the rankings");
 			Assert.Contains("Rankings0/NicknameLabel: Marco", game.Screen);
 			Assert.Contains("Rankings0/PointsLabel: 1310pt", game.Screen);
-			Assert.False(Shown(Rankings + "FacebookRankingButton"));
+			Assert.False(game.Active("RankingsPanel/FacebookRankingButton"));
 
 			game.Do("click " + Rankings + "MonthButton");
 			Assert.Contains("Rankings0/NicknameLabel: Ana", game.Screen);
 			Assert.Contains("Rankings1/PointsLabel: 310pt", game.Screen);
 
 			game.Do("call QuizManager GoToPopUpFBLogin");
-			Open(game, "LoginPanel", "the account screen");
+			game.Shown("LoginPanel", "the account screen");
 			game.Do("click QuizManager/LoginPanel/m_AgeButton");
 			game.Do("click QuizManager/LoginPanel/CreateAccountWithFacebookButton");
 			game.Until(() => game.Server.Users.Last().FacebookId != null && !game.Active("LoginPanel"), "the account linked to Facebook");
 			game.Do("call QuizManager GoToRankings");
-			game.Until(() => game.Active("RankingsPanel") && Shown(Rankings + "FacebookRankingButton"), "the Facebook ranking");
-			game.Wait(1);
+			game.Shown("RankingsPanel/FacebookRankingButton", "the Facebook ranking");
 			Assert.Contains("Rankings0/NicknameLabel: " + game.Server.Users.Last().Nickname, game.Screen);
 			Assert.DoesNotContain("Ana", game.Screen);
 
@@ -134,12 +120,12 @@ public class RankingJobTests
 		{
 			game.Server.Stop();
 			game.Do("call QuizManager GoToRankings");
-			Open(game, "DialogPanel", "the error panel");
-			Assert.True(Shown("QuizManager/DialogPanel/RetryButton"));
+			game.Shown("DialogPanel", "the error panel");
+			Assert.True(game.Active("DialogPanel/RetryButton"));
 
 			game.Server.Start(new Uri(game.Url).Port);
 			game.Do("click QuizManager/DialogPanel/RetryButton");
-			Open(game, "RankingsPanel", "the rankings after the retry");
+			game.Shown("RankingsPanel", "the rankings after the retry");
 			Assert.Contains("Rankings0/NicknameLabel: Ana", game.Screen);
 		}
 	}
@@ -151,28 +137,28 @@ public class RankingJobTests
 		{
 			User user = game.Server.Users.Last();
 			game.Do("call QuizManager GoToRankings");
-			Open(game, "RankingsPanel", "the rankings");
+			game.Shown("RankingsPanel", "the rankings");
 			game.Do("click " + Rankings + "SearchPanelButton");
 			game.Do("type " + Rankings + "SearchPanel/SearchGroupInput office league");
 			game.Do("click " + Rankings + "SearchPanel/SearchGroupButton");
-			game.Until(() => Shown(Rankings + "SearchPanel/Groups1"), "the search results");
+			game.Until(() => game.Active("RankingsPanel/SearchPanel/Groups1"), "the search results");
 			// The typed name comes first as a new group, then the group found.
 			Assert.Contains("Groups0/NameLabel: office league", game.Screen);
 			Assert.Contains("Groups1/NameLabel: Office League", game.Screen);
 			Assert.Contains("Groups1/MembersLabel: 2", game.Screen);
 
 			game.Do("click " + Rankings + "SearchPanel/Groups1/JoinButton");
-			game.Until(() => Shown(Rankings + "GroupRankingButton"), "the group ranking");
+			game.Until(() => game.Active("RankingsPanel/GroupRankingButton"), "the group ranking");
 			Assert.Equal("Office League", user.Group);
 			Assert.Contains("GroupNameLabel: OFFICE LEAGUE", game.Screen);
 			Assert.Contains("Rankings1/NicknameLabel: Lena", game.Screen);
 
 			game.Do("click " + Rankings + "DisconnectFromGroupButton");
 			game.Do("click " + Rankings + "DisconnectionConfirmationPopup/DisconnectFromGroupNoButton");
-			Assert.True(Shown(Rankings + "RankingPanel"));
+			Assert.True(game.Active("RankingsPanel/RankingPanel"));
 			game.Do("click " + Rankings + "DisconnectFromGroupButton");
 			game.Do("click " + Rankings + "DisconnectionConfirmationPopup/DisconnectFromGroupYesButton");
-			game.Until(() => !Shown(Rankings + "GroupRankingButton"), "the rankings without the group");
+			game.Until(() => !game.Active("RankingsPanel/GroupRankingButton"), "the rankings without the group");
 			Assert.Null(user.Group);
 			Assert.Contains("Rankings1/NicknameLabel: Marco", game.Screen);
 		}
