@@ -23,7 +23,6 @@ namespace UnityEngine
 	{
 		public static RuntimePlatform platform { get { return PlayerLoop.Platform; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static bool isWebPlayer { get { return platform == RuntimePlatform.OSXWebPlayer || platform == RuntimePlatform.WindowsWebPlayer; } }
 		public static SystemLanguage systemLanguage { get { return PlayerLoop.Language; } }
 		public static bool runInBackground { get; set; }
@@ -42,45 +41,37 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild { get { return PlayerLoop.IsDebugBuild; } }
 		public static void Log(object message, Object context = null) { Console.Error.WriteLine(message); }
-		public static void LogWarning(object message, Object context = null) { Console.Error.WriteLine("Warning: " + message); }
 		public static void LogError(object message, Object context = null) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogException(Exception exception, Object context = null) { Console.Error.WriteLine("Exception: " + exception); }
 	}
 
-	/// <summary>Kept in the file PlayerLoop.PrefsFile, one "type TAB key TAB value" line each, written on every change.</summary>
+	/// <summary>Kept in the file PlayerLoop.PrefsFile, one "key TAB value" line each, written on every change.</summary>
 	public static class PlayerPrefs
 	{
-		internal static Dictionary<string, object> s_Prefs;
+		internal static Dictionary<string, string> s_Prefs;
 
-		static Dictionary<string, object> Prefs
+		static Dictionary<string, string> Prefs
 		{
 			get
 			{
 				if (s_Prefs != null) return s_Prefs;
-				s_Prefs = new Dictionary<string, object>();
+				s_Prefs = new Dictionary<string, string>();
 				if (File.Exists(PlayerLoop.PrefsFile))
 					foreach (string line in File.ReadAllLines(PlayerLoop.PrefsFile))
 					{
 						string[] f = line.Split('\t');
-						if (f.Length != 3) continue;
-						string v = Unescape(f[2]);
-						s_Prefs[Unescape(f[1])] = f[0] == "i" ? int.Parse(v) : f[0] == "f" ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : (object)v;
+						if (f.Length == 2) s_Prefs[Unescape(f[0])] = Unescape(f[1]);
 					}
 				return s_Prefs;
 			}
 		}
 
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-		public static string GetString(string key, string defaultValue = "") { object v; return Prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
-		public static int GetInt(string key, int defaultValue = 0) { object v; return Prefs.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { object v; return Prefs.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
-		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
+		public static string GetString(string key, string defaultValue = "") { string v; return Prefs.TryGetValue(key, out v) ? v : defaultValue; }
 
-		static void Set(string key, object value)
+		public static void SetString(string key, string value)
 		{
-			Prefs[key] = value;
+			Prefs[key] = value ?? "";
 			Save();
 		}
 
@@ -89,16 +80,9 @@ namespace UnityEngine
 			if (Prefs.Remove(key)) Save();
 		}
 
-		public static void DeleteAll()
+		static void Save()
 		{
-			Prefs.Clear();
-			Save();
-		}
-
-		public static void Save()
-		{
-			File.WriteAllLines(PlayerLoop.PrefsFile, Prefs.Select(p => (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t" + Escape(p.Key)
-				+ "\t" + Escape(p.Value is float ? ((float)p.Value).ToString("R", System.Globalization.CultureInfo.InvariantCulture) : p.Value.ToString())));
+			File.WriteAllLines(PlayerLoop.PrefsFile, Prefs.Select(p => Escape(p.Key) + "\t" + Escape(p.Value)));
 		}
 
 		static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }

@@ -23,10 +23,6 @@ namespace UnityEngine
 				}
 			return found;
 		}
-
-		/// <summary>No assets are shipped here: nothing is found.</summary>
-		public static Object Load(string path) { return null; }
-		public static T Load<T>(string path) where T : Object { return null; }
 	}
 
 	public class Texture : Object
@@ -59,19 +55,17 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		[SerializeField] AudioClip m_Clip;
-		[SerializeField] float m_Volume = 1f, m_Pitch = 1f;
+		[SerializeField] float m_Volume = 1f;
 		[SerializeField] bool m_Mute, m_Loop;
 		[NonSerialized] bool m_Playing;
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public bool isPlaying { get { return m_Playing; } }
 		public void Play() { m_Playing = true; }
 		public void Stop() { m_Playing = false; }
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
 
 	public class Renderer : Component

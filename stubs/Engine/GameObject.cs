@@ -77,8 +77,7 @@ namespace UnityEngine
 		Component AddComponent(Type componentType, bool forPlaceholder)
 		{
 			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && FindComponent(t) == null) AddComponent(t, forPlaceholder);
+				if (FindComponent(r.m_Type) == null) AddComponent(r.m_Type, forPlaceholder);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (forPlaceholder && PlayerLoop.PlaceholderComponentAdded != null) PlayerLoop.PlaceholderComponentAdded(c);
@@ -146,21 +145,9 @@ namespace UnityEngine
 			Messages.Send(this, methodName, null, false, options);
 		}
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			Messages.Send(this, methodName, value, value != null, options);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			Messages.Send(this, methodName, value, value != null, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in m_Transform.Children())
-				if (child.gameObject.activeInHierarchy) child.gameObject.BroadcastMessage(methodName, value, options);
 		}
 
 		/// <summary>An active object by name, or by path "A/B/C" from a root object.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object (base of every engine object), the script attributes and
-// the delivery of messages by name (life-cycle calls, SendMessage, BroadcastMessage).
+// the delivery of messages by name (life-cycle calls, SendMessage).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,18 +59,10 @@ namespace UnityEngine
 			return (T)map[original];
 		}
 
-		/// <summary>Active objects' components (or active GameObjects) of the type.</summary>
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> found = Resources.FindAll(type);
-			found.RemoveAll(o => !(o is GameObject ? ((GameObject)o).activeInHierarchy : ((Component)o).gameObject.activeInHierarchy));
-			return found.ToArray();
-		}
-
+		/// <summary>An active object's component (or an active GameObject) of the type.</summary>
 		public static Object FindObjectOfType(Type type)
 		{
-			Object[] all = FindObjectsOfType(type);
-			return all.Length > 0 ? all[0] : null;
+			return Resources.FindAll(type).Find(o => o is GameObject ? ((GameObject)o).activeInHierarchy : ((Component)o).gameObject.activeInHierarchy);
 		}
 	}
 #pragma warning restore 660, 661
@@ -86,8 +78,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
-		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+		public readonly Type m_Type;
+		public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

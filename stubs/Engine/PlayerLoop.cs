@@ -149,8 +149,6 @@ namespace UnityEngine
 
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
-		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
 		public static int frameCount { get; private set; }
 
@@ -163,10 +161,9 @@ namespace UnityEngine
 		internal static void Advance()
 		{
 			float real = realtimeSinceStartup;
-			unscaledDeltaTime = real - s_RealAtStep;
+			deltaTime = real - s_RealAtStep;
 			s_RealAtStep = real;
 			s_ClockAtStep = s_Clock.Elapsed.TotalSeconds;
-			deltaTime = unscaledDeltaTime * timeScale;
 			time += deltaTime;
 			frameCount++;
 		}
@@ -174,7 +171,7 @@ namespace UnityEngine
 		internal static void Restart()
 		{
 			s_ClockAtStep = s_Clock.Elapsed.TotalSeconds;
-			s_RealAtStep = s_FixedTime = time = deltaTime = unscaledDeltaTime = 0f;
+			s_RealAtStep = s_FixedTime = time = deltaTime = 0f;
 			frameCount = 0;
 		}
 	}
@@ -197,7 +194,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour m_Owner;
-		internal readonly IEnumerator m_Routine;
 		readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal object m_Wait;
 		float m_Until;
@@ -208,7 +204,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			m_Owner = owner;
-			m_Routine = routine;
 			m_Stack.Push(routine);
 		}
 

@@ -1,7 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real HTTP in the background (HttpWebRequest), errors in
 // Unity's words, the body kept raw (a gzip answer stays compressed), pictures as blank textures.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,14 +16,8 @@ namespace UnityEngine
 		volatile bool m_Done;
 		string m_Error;
 		byte[] m_Bytes = new byte[0];
-		Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 
-		public WWW(string url) : this(url, null, (Dictionary<string, string>)null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
-		public WWW(string url, byte[] postData, Hashtable headers)
-			: this(url, postData, headers == null ? null : headers.Cast<DictionaryEntry>().ToDictionary(e => e.Key.ToString(), e => e.Value.ToString())) { }
+		public WWW(string url) : this(url, null, null) { }
 
 		/// <summary>Starts the request: a POST of postData when given, else a GET.</summary>
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
@@ -38,10 +31,7 @@ namespace UnityEngine
 		public bool isDone { get { return m_Done; } }
 		public string error { get { return m_Done ? m_Error : null; } }
 		public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
-		public string text { get { return Encoding.UTF8.GetString(bytes); } }
-		public Dictionary<string, string> responseHeaders { get { return m_Done ? m_ResponseHeaders : new Dictionary<string, string>(); } }
-		public Texture2D texture { get { return new Texture2D(2, 2); } }
-		public Texture2D textureNonReadable { get { return texture; } }
+		public Texture2D textureNonReadable { get { return new Texture2D(2, 2); } }
 
 		void Run(byte[] postData, Dictionary<string, string> headers)
 		{
@@ -112,8 +102,6 @@ namespace UnityEngine
 
 		void Read(HttpWebResponse response)
 		{
-			foreach (string key in response.Headers.AllKeys) m_ResponseHeaders[key.ToUpperInvariant()] = response.Headers[key];
-			m_ResponseHeaders["STATUS"] = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 			using (Stream stream = response.GetResponseStream())
 			using (MemoryStream memory = new MemoryStream())
 			{

@@ -27,12 +27,6 @@ public abstract class UITweener : MonoBehaviour
 	bool mStarted;
 	float mDelayLeft;
 
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = value < 0f ? 0f : value > 1f ? 1f : value; }
-	}
-
 	protected void Update()
 	{
 		float delta = Time.deltaTime;
@@ -63,19 +57,14 @@ public abstract class UITweener : MonoBehaviour
 		if (style == Style.Once && (duration <= 0f || (mDirection > 0f ? mFactor >= 1f : mFactor <= 0f)))
 		{
 			mFactor = mDirection > 0f ? 1f : 0f;
-			Sample(mFactor, true);
+			OnUpdate(mFactor, true);
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
 		else
 		{
-			Sample(mFactor, false);
+			OnUpdate(mFactor, false);
 		}
-	}
-
-	public void Sample(float factor, bool isFinished)
-	{
-		OnUpdate(factor, isFinished);
 	}
 
 	/// <summary>Sets the tweened value for this factor (0 = from, 1 = to).</summary>
@@ -108,7 +97,7 @@ public abstract class UITweener : MonoBehaviour
 	{
 		mStarted = false;
 		mFactor = mDirection > 0f ? 0f : 1f;
-		Sample(mFactor, false);
+		OnUpdate(mFactor, false);
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del)
