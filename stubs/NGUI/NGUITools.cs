@@ -1,5 +1,4 @@
 // Stand-in for NGUI's helpers (NGUITools, NGUIMath) and its Localization.
-using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -78,11 +77,10 @@ public static class NGUIMath
 				Vector3 p = new Vector3(((corner & 1) - 0.5f) * widget.width, ((corner >> 1) - 0.5f) * widget.height, 0f);
 				for (Transform t = widget.transform; t != null && t != trans; t = t.parent)
 				{
-					Vector3 s = t.localScale;
-					p = new Vector3(p.x * s.x, p.y * s.y, p.z * s.z) + t.localPosition;
+					p = Vector3.Scale(p, t.localScale) + t.localPosition;
 				}
-				min = any ? new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z)) : p;
-				max = any ? new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z)) : p;
+				min = any ? Vector3.Min(min, p) : p;
+				max = any ? Vector3.Max(max, p) : p;
 				any = true;
 			}
 		}

@@ -209,8 +209,7 @@ public class TweenColor : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		value = new Color(from.r + (to.r - from.r) * factor, from.g + (to.g - from.g) * factor,
-			from.b + (to.b - from.b) * factor, from.a + (to.a - from.a) * factor);
+		value = from + (to - from) * factor;
 	}
 }
 
@@ -226,7 +225,7 @@ public class SpringPosition : MonoBehaviour
 		float step = Strength * Time.deltaTime;
 		Vector3 position = transform.localPosition;
 		Vector3 left = target - position;
-		if (step >= 1f || left.x * left.x + left.y * left.y + left.z * left.z < 1e-4f)
+		if (step >= 1f || left.sqrMagnitude < 1e-4f)
 		{
 			transform.localPosition = target;
 			enabled = false;
