@@ -27,12 +27,6 @@ public abstract class UITweener : MonoBehaviour
 	bool mStarted;
 	float mDelayLeft;
 
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = value < 0f ? 0f : value > 1f ? 1f : value; }
-	}
-
 	protected void Update()
 	{
 		float delta = Time.deltaTime;
@@ -63,19 +57,14 @@ public abstract class UITweener : MonoBehaviour
 		if (style == Style.Once && (duration <= 0f || (mDirection > 0f ? mFactor >= 1f : mFactor <= 0f)))
 		{
 			mFactor = mDirection > 0f ? 1f : 0f;
-			Sample(mFactor, true);
+			OnUpdate(mFactor, true);
 			enabled = false;
 			EventDelegate.Execute(onFinished);
 		}
 		else
 		{
-			Sample(mFactor, false);
+			OnUpdate(mFactor, false);
 		}
-	}
-
-	public void Sample(float factor, bool isFinished)
-	{
-		OnUpdate(factor, isFinished);
 	}
 
 	/// <summary>Sets the tweened value for this factor (0 = from, 1 = to).</summary>
@@ -108,7 +97,7 @@ public abstract class UITweener : MonoBehaviour
 	{
 		mStarted = false;
 		mFactor = mDirection > 0f ? 0f : 1f;
-		Sample(mFactor, false);
+		OnUpdate(mFactor, false);
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del)
@@ -220,8 +209,7 @@ public class TweenColor : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		value = new Color(from.r + (to.r - from.r) * factor, from.g + (to.g - from.g) * factor,
-			from.b + (to.b - from.b) * factor, from.a + (to.a - from.a) * factor);
+		value = from + (to - from) * factor;
 	}
 }
 
@@ -237,7 +225,7 @@ public class SpringPosition : MonoBehaviour
 		float step = Strength * Time.deltaTime;
 		Vector3 position = transform.localPosition;
 		Vector3 left = target - position;
-		if (step >= 1f || left.x * left.x + left.y * left.y + left.z * left.z < 1e-4f)
+		if (step >= 1f || left.sqrMagnitude < 1e-4f)
 		{
 			transform.localPosition = target;
 			enabled = false;
