@@ -81,6 +81,22 @@ public class AccountJobTests
 	}
 
 	[Fact]
+	public void AFirstStartWithoutTheServerShowsTheErrorWhoseCloseCreatesTheGuestOnceTheServerAnswers()
+	{
+		using (GameSession game = new GameSession(false))
+		{
+			int port = new System.Uri(game.Url).Port, users = game.Server.Users.Count;
+			game.Server.Stop();
+			game.Shown("DialogPanel", "the connection error");
+			game.Server.Start(port);
+			game.Do("click QuizManager/DialogPanel/CloseButton");
+			game.Until(() => game.Active("MenuPanel"), "the main menu");
+			Assert.Equal(users + 1, game.Server.Users.Count);
+			Assert.True(game.Server.Users.Last().Guest);
+		}
+	}
+
+	[Fact]
 	public void WithoutTheAgeConsentTheAccountScreenOnlyWarnsAndTheGuestMayStayOne()
 	{
 		using (GameSession game = new GameSession())

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using GameServerStandIn;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -99,6 +102,15 @@ public sealed class GameSession : IDisposable
 			PlayerLoop.Step();
 			Thread.Sleep(2);
 		}
+	}
+
+	/// <summary>The posts on the player's Facebook feed, oldest first, as the graph API answers them.</summary>
+	public static List<Dictionary<string, object>> FacebookPosts()
+	{
+		P31Facebook facebook = P31Facebook.instance;
+		object feed = null;
+		facebook.graphRequest("me/feed", HTTPVerb.GET, new Dictionary<string, object> { { "access_token", facebook.accessToken } }, (error, result) => feed = result);
+		return ((List<object>)((Dictionary<string, object>)feed)["data"]).Cast<Dictionary<string, object>>().ToList();
 	}
 
 	/// <summary>Runs frames for the given seconds of game time.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameServerStandIn;
@@ -164,6 +165,9 @@ public class OptionsJobTests
 			game.Do("call QuizManager/ScorePanel FacebookShare");
 			game.Until(() => !game.Game.ScorePanel.m_FacebookButton.isEnabled, "the score shared");
 			Assert.Contains((int)PostReason.ShareScoreInFacebook, game.Server.Users.Last().Posts);
+			Dictionary<string, object> post = GameSession.FacebookPosts().Last();
+			Assert.Equal("Score.FBTitle", post["name"]);
+			Assert.Equal(game.Game.ScorePanel.TotalValue.CurrentValue.ToString(), post["description"]);
 		}
 	}
 

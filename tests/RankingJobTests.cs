@@ -60,6 +60,7 @@ public class RankingJobTests
 	{
 		using (GameSession game = new GameSession())
 		{
+			game.Server.Users.Last().FacebookId = "1";
 			User user = Register(game);
 			game.Do("call QuizManager GoToScorePredictionResult");
 			game.Shown("DialogPanel", "the error without a finished prediction");
@@ -75,7 +76,14 @@ public class RankingJobTests
 			Assert.Contains("VisitingLabel: 0", game.Screen);
 			Assert.Contains("TotalLabel: " + string.Format("{0:n0}", 2250), game.Screen);
 			Assert.Contains("Team1Score: 2", game.Screen);
+			Assert.Contains("GuessedPredictionsLabel: 2", game.Screen);
+			// Bet 10 on the home win at 1.8: 18 won.
+			Assert.Contains("BetMessageLabel: 10 2-1 18", game.Screen);
 			Assert.True(user.Predictions[0].Seen);
+
+			game.Do("click QuizManager/ScorePredictionResultPanel/FacebookButton");
+			game.Until(() => GameSession.FacebookPosts().Any(p => (string)p["name"] == "ScorePredictionResult.FBTitle"), "the result shared");
+			Assert.Equal("2250 Red Lions - Blue Eagles", GameSession.FacebookPosts().Last()["description"]);
 
 			game.Do("click QuizManager/ScorePredictionResultPanel/BetProviderButton");
 			Assert.Contains("http://bets.example/match/2", PlayerLoop.OpenedUrls);
