@@ -139,6 +139,28 @@ public class PlayJobTests
 	}
 
 	[Fact]
+	public void TheGamesBarCountsDownTheWholeWaitAndThePopupCrossesTheGamesNotHad()
+	{
+		using (GameSession game = new GameSession())
+		{
+			// The server's answer after one quiz: 4 games, the next in 1 h 21 min 57 s.
+			game.Game.GetMoreGamesBar.UpdateAvailableGamesInformation(4, 4917, DoubleGamesStatus.Disabled, 0, false, false);
+			game.Until(() => game.Screen.Contains("RemainingTimeLabel: 1:21:5"), "the whole wait on the bar");
+
+			game.Do("call QuizManager ActivateGamesPopupTopBar");
+			game.Until(() => game.Screen.Contains("m_Clock: 1:21:5"), "the wait on the popup");
+			const string slots = "QuizManager/m_GamesPopup/m_SorterSimple/GamesPrefabController";
+			for (int i = 1; i <= 5; i++)
+			{
+				GamesPrefabController slot = Commands.Find(slots + (i > 1 ? "#" + i : "")).GetComponent<GamesPrefabController>();
+				Assert.Equal(i.ToString(), slot.m_GameIndex.text);
+				Assert.Equal(i == 5, slot.m_CrossTexture.activeSelf);
+			}
+			Assert.False(game.Active("m_GamesPopup/m_SorterDouble"));
+		}
+	}
+
+	[Fact]
 	public void TheTrophyOfTheFirstQuizPopsUpAndOpensTheTrophyRoom()
 	{
 		using (GameSession game = new GameSession())

@@ -135,9 +135,7 @@ public class UIGetMoreGamesBar : UISlidingPanel
 
 		if (delta.TotalSeconds > 0 && m_MaxGames != m_ActualGames)
 		{
-			// Only minutes and seconds are formatted because placeholder 0, the hours, is unused.
-			// Example: 1h 02m 05s shows "02:05".
-			this.RemainingTimeLabel.text = string.Format("{1:D2}:{2:D2}", delta.Hours, delta.Minutes, delta.Seconds);
+			this.RemainingTimeLabel.text = string.Format(delta.TotalHours >= 1 ? "{0}:{1:D2}:{2:D2}" : "{1:D2}:{2:D2}", (int)delta.TotalHours, delta.Minutes, delta.Seconds);
 			this.RemainingTimeLabel.gameObject.SetActive(true);
 			this.Watch.SetActive(true);
 			this.Free_Next_Game_Text.SetActive(true);
