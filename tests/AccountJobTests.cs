@@ -132,6 +132,7 @@ public class AccountJobTests
 			User user = game.Server.Users.Last();
 			Assert.Equal(Email, user.Email);
 			Assert.False(user.Guest);
+			Assert.Null(user.Password);
 			Assert.Equal(user.Id.ToString(), StoredUserId);
 		}
 	}
@@ -142,15 +143,16 @@ public class AccountJobTests
 		using (GameSession game = new GameSession())
 		{
 			User owner = ToPasswordScreen(game);
+			// The owner has since set a password in the options.
+			owner.Password = "secret1";
 
-			TypePassword(game, "wrong");
+			TypePassword(game, "1234");
 			game.Shown("DialogPanel");
 			Assert.Contains("InvalidPassword", game.Screen);
 			game.Do("click QuizManager/DialogPanel/CloseButton");
 			game.Shown("ManualLoginPanel");
 
-			// The game links an e-mail with its own fixed password.
-			TypePassword(game, "1234");
+			TypePassword(game, "secret1");
 			game.Until(() => game.Active("TeamSelectionPanel"), "the e-mail's account");
 			Assert.Equal(owner.Id.ToString(), StoredUserId);
 		}

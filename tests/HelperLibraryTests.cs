@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -34,6 +35,14 @@ public class HelperLibraryTests
 
 		Assert.Equal(64, encrypted.Length);
 		Assert.Equal(json, Encoding.UTF8.GetString(decrypted));
+	}
+
+	[Fact]
+	public void WithoutTheServersPublicKeyNoRequestIsSent()
+	{
+		JsonError error = null;
+		BRANOLIO.Extensions.UnityEngine.CoroutineExtensions.BeginCoroutine(new BackendRPC().Invoke("http://127.0.0.1:9/register", null, null, null, (Dictionary<string, object> body) => { }, e => error = e));
+		Assert.Contains("No server public key", error.Error);
 	}
 
 	[Fact]

@@ -33,6 +33,8 @@ public class BackendRPC : IBackendRPC {
 			json = new Dictionary<string, object>();
 
 		const int KEYSIZE = 32;
+		// A retry repeats the call as it was given, not with the key made below for this attempt.
+		string givenKey = encryptionKey;
 
 		//-------------------------------------- 
 		// Dinamically creating IV Key (IV Key must have the same length that a regular key for making possible CBCBlocks)
@@ -59,8 +61,12 @@ public class BackendRPC : IBackendRPC {
 			// Encrypting the key for sending the first message
 			if (_serverPublicKey != null)
 				meta["first_secretkey"] = Convert.ToBase64String(_serverPublicKey.Encrypt(encoding.GetBytes(encryptionKey), true));
-			else
-				meta["first_secretkey"] = Convert.ToBase64String(encoding.GetBytes(encryptionKey));
+			else {
+				// Without the server's public key the key could only travel readable, so nothing is sent.
+				if (onError != null)
+					onError(new JsonError(JsonStatus.UnknownError, url + "\nNo server public key"));
+				yield break;
+			}
 			//--------------------------------------
 		}
 		//-------------------------------------- 
@@ -173,7 +179,7 @@ public class BackendRPC : IBackendRPC {
 
 				Debug.Log ("else if (remainingRetries > 0){");
 				yield return CoroutineExtensions.BeginCoroutine(
-					Invoke(url, userId, encryptionKey, json,
+					Invoke(url, userId, givenKey, json,
 						(object obj) => {response = obj;}, 
 						(JsonError e) => {error = e;}, 
 						remainingRetries - 1)

@@ -1171,7 +1171,7 @@ public class QuizGUI : MonoBehaviour
         fade.Color = Color.clear;
 		CoroutineExtensions.BeginCoroutine( fade.FadeOut() );
         CoroutineExtensions.BeginCoroutine(
-            _backend.LinkAccout(facebookToken, email, (bool isFacebook, bool isAlready) =>
+            _backend.LinkAccout(facebookToken, email, password, (bool isFacebook, bool isAlready) =>
             {
                 Debug.LogError("Machacado!");
                 m_GuestUser = false;

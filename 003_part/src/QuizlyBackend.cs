@@ -754,7 +754,7 @@ public class QuizlyBackend : IQuestionRepository
                             l_EnableNotifications = true;
                         }
                        
-                        Debug.LogError("Data: " +  data["guest"].ToString());
+                        Debug.LogError("Data: " +  (data.ContainsKey("guest") ? data["guest"] : null));
                         bool l_IsGuest;
                         try
                         {
@@ -1832,7 +1832,7 @@ public class QuizlyBackend : IQuestionRepository
     }
 
 
-    public IEnumerator LinkAccout(string oAuth, string email, OnLinkAccount onComplete, OnLinkAccountError onError)
+    public IEnumerator LinkAccout(string oAuth, string email, string password, OnLinkAccount onComplete, OnLinkAccountError onError)
     {
         string l_UserId = this._localStorage.GetUserId();
         string l_EncryptionKey = this._localStorage.GetSharedKey();
@@ -1846,7 +1846,7 @@ public class QuizlyBackend : IQuestionRepository
             l_Json["email"] = email;
 
             l_Json["username"] = this._localStorage.GetUsername();
-            l_Json["password"] = "1234";
+            l_Json["password"] = password;
         }
         else
         {

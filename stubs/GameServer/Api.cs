@@ -204,7 +204,7 @@ namespace GameServerStandIn
 						? new ApiError(JsonStatus.EmailAlreadyExistNoPasswordAssigned, "EmailAlreadyExistNoPasswordAssigned")
 						: new ApiError(JsonStatus.UserAlreadyExist, "UserAlreadyExist");
 				user.Email = email;
-				user.Password = Str(body, "password");
+				user.Password = string.IsNullOrEmpty(Str(body, "password")) ? null : Str(body, "password");
 				if (!string.IsNullOrEmpty(Str(body, "username")))
 					user.Nickname = Str(body, "username");
 			}

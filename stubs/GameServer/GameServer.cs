@@ -185,21 +185,13 @@ namespace GameServerStandIn
 			throw new ApiError(JsonStatus.UnknownError, "NoData");
 		}
 
-		/// <summary>The client's one-off key: RSA-OAEP with the server's key, or plain base64 when the game has no public key.</summary>
+		/// <summary>The client's one-off key, encrypted with RSA-OAEP under the server's key.</summary>
 		string FirstKey(string value)
 		{
 			byte[] bytes = Convert.FromBase64String(value);
-			if (_privateKey != null)
-			{
-				try
-				{
-					var rsa = new OaepEncoding(new RsaEngine());
-					rsa.Init(false, _privateKey);
-					return Encoding.UTF8.GetString(rsa.ProcessBlock(bytes, 0, bytes.Length));
-				}
-				catch (Exception) { }
-			}
-			return Encoding.UTF8.GetString(bytes);
+			var rsa = new OaepEncoding(new RsaEngine());
+			rsa.Init(false, _privateKey);
+			return Encoding.UTF8.GetString(rsa.ProcessBlock(bytes, 0, bytes.Length));
 		}
 
 		static byte[] Cipher(bool encrypt, byte[] data, string key, string iv)
