@@ -176,6 +176,12 @@ public class OptionsJobTests
 	{
 		using (GameSession game = AtMenu())
 		{
+			// The side menu is open when a page is chosen; back at the menu its backdrop is clear again.
+			UISideBarPanel sideBar = game.Game.m_SideBar;
+			sideBar.m_BlockColor.from = Color.clear;
+			sideBar.m_BlockColor.to = Color.black;
+			game.Do("call QuizManager/m_SideBar ActivateSidebar");
+			game.Until(() => sideBar.m_IsShown, "the side menu");
 			game.Do("call QuizManager GoToHelp");
 			game.Until(() => game.Active("HelpPanel"), "the help");
 			game.Do("call QuizManager GoToPrizes");
@@ -185,6 +191,8 @@ public class OptionsJobTests
 			game.Until(() => game.Active("Credits_Panel"), "the credits");
 			game.Do("key Escape");
 			game.Until(() => game.Active("MenuPanel") && !game.Active("Credits_Panel"), "the menu");
+			game.Wait(2);
+			Assert.Equal(Color.clear, sideBar.m_BlockColor.value);
 			foreach (string page in new[] { "OpenPrizesInfo", "PrivacyPolicy", "OpenSupport", "OpenIOSStore", "OpenGooglePlayStore", "OpenWindowsPhoneStore" })
 				game.Do("call QuizManager " + page);
 			Assert.Equal(new[] { "http://triviahouse.example/prizes-marcaquiz/", "http://triviahouse.example/privacy-policy/",

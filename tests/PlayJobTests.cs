@@ -49,6 +49,20 @@ public class PlayJobTests
 			game.Do("click QuizManager/TeamSelectionPanel/m_TeamTweenPanel/m_ButtonPrefab(Clone)#3");
 			game.Do("type QuizManager/TeamSelectionPanel/m_NameInput Striker");
 			Assert.Contains("SelectedTeamName: Green Wolves", game.Screen);
+			SkinManager.TeamInformation wolves = game.Game.m_SkinManager.m_TeamInfo.Single(t => t.m_TeamID == 3);
+			Assert.Equal((Color)wolves.m_ColorPrimary, game.Game.TeamSelectionPanel.SelectedTeamColor1.color);
+			Assert.Equal((Color)wolves.m_ColorSecondary, game.Game.TeamSelectionPanel.SelectedTeamColor2.color);
+
+			// With the server away the update is an error; after it the team can be chosen and sent again.
+			int port = new Uri(game.Url).Port;
+			game.Server.Stop();
+			game.Do("click QuizManager/TeamSelectionPanel/OkButton");
+			game.Shown("DialogPanel", "the connection error");
+			game.Server.Start(port);
+			game.Do("click QuizManager/DialogPanel/CloseButton");
+			game.Shown("TeamSelectionPanel");
+			game.Do("click QuizManager/TeamSelectionPanel/m_TeamTweenPanel/m_ButtonPrefab(Clone)#3");
+			game.Do("type QuizManager/TeamSelectionPanel/m_NameInput Striker");
 			game.Do("click QuizManager/TeamSelectionPanel/OkButton");
 
 			game.Until(() => game.Active("MenuPanel") && !game.Active("TeamSelectionPanel"), "the menu");
@@ -66,13 +80,16 @@ public class PlayJobTests
 		{
 			User user = game.Server.Users.Last();
 			user.Quizzes.Add(new GameServerStandIn.Quiz { Date = DateTime.UtcNow, Saved = true, Points = 130 });
+			// Twenty games complete the first bonus, which is then not the next one.
+			for (int i = 1; i < 20; i++)
+				user.Quizzes.Add(new GameServerStandIn.Quiz { Date = DateTime.UtcNow, Saved = true });
 			game.Start();
 			string screen = null;
 			game.Until(() => (screen = game.Screen).Contains(Day(0) + "/PointsLabel: 130") && screen.Contains("NumberOfGamesLabel: 5"), "today's points and the games");
 			Assert.Contains("Global_General: 4. Global_General", screen);
 			Assert.Contains(": 1. Ana 420", screen);
 			Assert.Contains(": 3. Lena 250", screen);
-			Assert.DoesNotContain("Tom", screen);
+			Assert.DoesNotContain(". Tom ", screen);
 			Assert.Contains("NextBonus: Regular", screen);
 
 			game.Do("click QuizManager/MenuPanel/" + Day(0));
@@ -89,6 +106,11 @@ public class PlayJobTests
 			game.Game.MenuPanel.SetCalendarInformation(new CalendarInformation(DateTime.Now), DayOfWeek.Monday, DateTime.Now.AddDays(other));
 			Assert.Contains(Day(other) + "/NoteLabel: MainMenu.Calendar.Match", game.Screen);
 			Assert.DoesNotContain(Day(0) + "/NoteLabel", game.Screen);
+			// The calendar's notes given back to it stay.
+			UICalendarWeek week = game.Game.MenuPanel.CalendarWeek;
+			week.Notes = week.Notes;
+			week.ApplyChanges();
+			Assert.Contains(Day(other) + "/NoteLabel: MainMenu.Calendar.Match", game.Screen);
 
 			game.Do("click QuizManager/MenuPanel/" + Day(other));
 			game.Wait(1);
@@ -211,6 +233,17 @@ public class PlayJobTests
 			// The list comes again from the server, the shared bonus with its button off.
 			game.Until(() => Commands.Find(row).GetComponent<UIBonusProgress>() != shared, "the list reloaded");
 			Assert.False(Commands.Find(row).GetComponent<UIBonusProgress>().m_FacebookShareButton.isEnabled);
+
+			// Four rows at a time: the list scrolls down to its last bonus, and a shorter list starts at its top.
+			UIBonusProgressList list = Commands.Find("QuizManager/BonusProgressPanel/BonusProgress").GetComponent<UIBonusProgressList>();
+			Func<string[]> rows = () => list.GetComponentsInChildren<UIBonusProgress>().Where(r => r.BonusProgress != null).Select(r => r.BonusProgress.Name).ToArray();
+			list.MaxResults = 4;
+			list.SetFirstResult(5);
+			game.Wait(0.1);
+			Assert.Equal(new[] { "Sharpshooter", "Flawless", "Regular", "Socialite" }, rows());
+			list.SetBonus(list.GetBonus().Take(2).ToList());
+			game.Wait(0.1);
+			Assert.Equal(new[] { "Daily Training", "Sharpshooter" }, rows());
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using Xunit;
@@ -63,8 +64,11 @@ public class QuizTests : IDisposable
 		Assert.True(_quiz.LastAnswer.IsCorrect);
 		Assert.Equal(10f, _quiz.LastAnswer.RemainingTime);
 
+		// A tap on the right answer while the wrong one is checked is not recorded.
 		right = NextQuestion();
-		AnswerAndWait((right + 1) % 4);
+		_quiz.Answer((right + 1) % 4);
+		AnswerAndWait(right);
+		Assert.Equal(2, _quiz.AnsweredQuestions);
 		Assert.False(_quiz.LastAnswer.IsCorrect);
 		Assert.Equal(right, _quiz.LastAnswer.CorrectAnswer);
 
@@ -90,6 +94,13 @@ public class QuizTests : IDisposable
 		Assert.Equal(10, score.TimeBonus);
 		Assert.Equal(30, score.TotalScore);
 		Assert.Equal(60 + 30, score.MaxTotalScore);
+	}
+
+	[Fact]
+	public void AQuestionFromTheServerKeepsItsSecondsToAnswerGivenAsAWholeNumber()
+	{
+		var json = (Dictionary<string, object>)MiniJSON.Json.Deserialize("{\"ID\": 10, \"Type\": 3, \"Subtype\": 1, \"Text\": \"Vocabulary\", \"Title\": \"A hat-trick?\", \"time_to_answer\": 15, \"Posibilities\": [\"Yes\", \"No\"]}");
+		Assert.Equal(15f, QuizQuestion.FromJson(json).TimeToAnswer);
 	}
 
 	[Fact]

@@ -26,8 +26,8 @@ public class BonusAndAchievementsProgress
 	{
 		get
 		{
-			// Throws when Bonus is empty. Picks the highest progress below complete; the first
-			// entry is kept even when it is complete.
+			// Throws when Bonus is empty. Picks the highest progress below complete; a complete
+			// first entry is kept only when every other one is complete too.
 			BonusProgress nextBonus = Bonus[0];
 			// nextTarget is set here but never read when choosing the result.
 			int nextTarget = int.MaxValue;
@@ -36,7 +36,7 @@ public class BonusAndAchievementsProgress
 			for (int i = 1; i < Bonus.Count; i++)
 			{
 				BonusProgress bonus = Bonus[i];
-				if (bonus != null && !Mathf.Approximately(bonus.Progress, 1) && bonus.Progress > nextBonus.Progress)
+				if (bonus != null && !Mathf.Approximately(bonus.Progress, 1) && (bonus.Progress > nextBonus.Progress || Mathf.Approximately(nextBonus.Progress, 1)))
 				{
 					nextBonus = bonus;
 				}

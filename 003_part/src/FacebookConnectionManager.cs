@@ -241,14 +241,12 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 		{
 			if (error != null && error.Error == FacebookApi_BadRequest)
 			{
-				// OnDialogError is invoked without a null check here and in the else branch, so it
-				// throws if nobody has subscribed.
-				_waitingForValidSession.Add(new WaitingForValidSessionActions(executeRequest, e => OnDialogError(e)));
+				_waitingForValidSession.Add(new WaitingForValidSessionActions(executeRequest, e => { if (OnDialogError != null) OnDialogError(e); }));
 				OpenSession();
 			}
 			else
 			{
-				OnDialogError(error);
+				if (OnDialogError != null) OnDialogError(error);
 			}
 		};
 

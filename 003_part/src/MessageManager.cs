@@ -102,6 +102,8 @@ public class MessageManager : UISlidingPanel {
 	protected virtual void OnDisable()
 	{
 		Destroy (sliderPack);
+		// The rows went with the pack.
+		messages.Clear();
         messagesRequested = false;
 	}
 	

@@ -183,6 +183,13 @@ public class Quiz : IQuiz
 
             yield return CoroutineExtensions.BeginCoroutine(_repository.RetrieveCorrectAnswer(CurrentQuestion, delegate(IQuizQuestion question, int correctAnswer)
                 {
+                    // A second answer given while the correct one was fetched finds the question
+                    // already answered, and is not recorded.
+                    if (CurrentQuestion != question)
+                    {
+                        return;
+                    }
+
                     CurrentQuestion = null;
                     // The remaining time at the moment of answering is stored; after a timeout it
                     // is 0.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using BRANOLIO.Extensions.MiniJSON;
 
 
@@ -139,10 +140,9 @@ public class QuizQuestion : IQuizQuestion
             }
 
             float time;
-            // MiniJSON gives a double for a decimal number and a long for a whole number. In this
-            // parser a whole number like 15 fails the cast and falls back to 10 seconds, as does a
-            // missing or null value.
-            try { time = (float) (double) json[TimeToAnswerJsonProperty]; }
+            // MiniJSON gives a double for a decimal number and a long for a whole number; both are
+            // read. A missing or null value falls back to 10 seconds.
+            try { time = (float) ((IConvertible) json[TimeToAnswerJsonProperty]).ToDouble(CultureInfo.InvariantCulture); }
             catch { time = 10; }            
 
             var answers = (List<object>)json[AnswersJsonProperty];

@@ -109,9 +109,7 @@ public class ScorePredictionResult
 		}
 		set
 		{
-			// The lower bound is -1 here, unlike the other three scores which stop at 0, so a
-			// visiting score of -1 gets through unchanged.
-			this._visitingScore = Mathf.Clamp(value, -1, 99);
+			this._visitingScore = Mathf.Clamp(value, 0, 99);
 		}
 	}
 

@@ -124,11 +124,9 @@ public class SkinManager : MonoBehaviour
 		for( int a = 0 ; a < m_TeamInfo.Count ; a++ )
 		{
 			TeamInformation TeamTemp = m_TeamInfo[a];
-			// The atlas teams pass the secondary colour before the primary one, while the default
-			// team below passes primary first; the argument order differs between the two calls.
 			TeamDBO temporalTeam = new TeamDBO(TeamTemp.m_TeamID,TeamTemp.m_TeamName,
-			                                   TeamTemp.m_ColorSecondary,
 			                                   TeamTemp.m_ColorPrimary,
+			                                   TeamTemp.m_ColorSecondary,
 			                                   TeamTemp.m_ColorText);
 			m_Teams.Add(temporalTeam);
 		}

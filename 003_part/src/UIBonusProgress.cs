@@ -99,12 +99,13 @@ public class UIBonusProgress : MonoBehaviour
 						m_CompleteWrapper.SetActive(true);
 						m_IncompleteWrapper.SetActive(false);
 						
-						// Only disables the share button; nothing here enables it again, so a
-						// reused row keeps it disabled.
-						if( m_QuizManager.m_SharedBonusId.Contains(value.Id) )
-						{
-							m_FacebookShareButton.isEnabled = false;
-						}
+						// A shared bonus keeps its share button disabled; any other is enabled.
+						m_FacebookShareButton.isEnabled = !m_QuizManager.m_SharedBonusId.Contains(value.Id);
+					}
+					else
+					{
+						m_CompleteWrapper.SetActive(false);
+						m_IncompleteWrapper.SetActive(true);
 					}
 				}
 
@@ -217,14 +218,15 @@ public class UIBonusProgress : MonoBehaviour
 		facebookConnection.OnDialogCompleted -= OnDialogCompleted;
 		facebookConnection.OnDialogError -= OnDialogError;
 		
-		bool urlOk = true;
+		// A cancelled dialog completes too, but only a real post brings its id back.
+		bool urlOk = url.Contains("post_id");
 		Debug.LogError("url "+ url);
 		Debug.LogError("literal "+ urlOk);
 		
 		if( urlOk )
 		{
-			// The id is recorded before the server call, so a failed post still marks the bonus as
-			// shared here.
+			// The id is recorded before the server call: the post is on Facebook even when the
+			// server call fails.
 			m_QuizManager.m_SharedBonusId.Add( _bonus.Id );
 			m_QuizManager.GetBackend().SetPost(PostReason.ShareBonusInFacebook,
 				                                          () =>

@@ -62,7 +62,8 @@ public class UIBonusProgressList : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Null entries are dropped. Any change rebuilds every row.
+	/// Null entries are dropped, and the first result is kept within the new list. Any change
+	/// rebuilds every row.
 	/// </summary>
 	public virtual void SetBonus(IEnumerable<BonusProgress> bonus)
 	{
@@ -78,6 +79,7 @@ public class UIBonusProgressList : MonoBehaviour
 			}
 		}
 
+		_firstResult = NormalizeFirstResult(_firstResult);
 		UpdateWidget();
 	}
 
@@ -92,8 +94,8 @@ public class UIBonusProgressList : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// With items, the result is clamped to the range from 0 to count - _maxResults - 1. For
-	/// example, count 10 and max 4 allows values 0 to 5. An empty list gives -1.
+	/// With items, the result is clamped to the range from 0 to count - _maxResults. For
+	/// example, count 10 and max 4 allows values 0 to 6. An empty list gives -1.
 	/// </summary>
 	protected virtual int NormalizeFirstResult(int firstResult)
 	{
@@ -101,9 +103,9 @@ public class UIBonusProgressList : MonoBehaviour
 
 		if (count > 0)
 		{
-			if (firstResult >= count - _maxResults)
+			if (firstResult > count - _maxResults)
 			{
-				firstResult = count - _maxResults - 1;
+				firstResult = count - _maxResults;
 			}
 			
 			if (firstResult < 0)

@@ -98,9 +98,11 @@ public abstract class UICalendarWidget : MonoBehaviour
 			return _notes;
 		}		
 		// Copies the entries through the virtual SetNote so subclasses update their widgets. A
-		// null value only clears.
+		// null value only clears; the entries are read from a copy, as the value may be this
+		// very dictionary.
 		set
 		{
+			value = (value != null) ? new Dictionary<DateTime, string>(value) : null;
 			_notes.Clear();
 
 			if (value != null)

@@ -28,9 +28,8 @@ public class UICustomTextList : UITextList
     {
         string localizedText = initialText;
 
-        // The key is only translated when the language differs from the one last used; otherwise
-        // the raw initialText is shown.
-        if (localized && _currentLanguage != Localization.language)
+        // The key is translated each time, in the current language.
+        if (localized)
         {
             localizedText = string.IsNullOrEmpty(localizedText) ? string.Empty : Localization.Get(localizedText);
             _currentLanguage = Localization.language;

@@ -688,8 +688,8 @@ public class UIGeneralRankingPanel : UISlidingPanel
 		bool done = false;
 		yield return CoroutineExtensions.BeginCoroutine(Backend.GetRanking(null, (GeneralRanking ranking) =>
 		{
+			// The setter opens the ranking panel, or the search panel when no tab is left.
 			GeneralRanking = ranking;
-			ShowRankingPanel();
 			
 			done = true;
 			if(onComplete != null)
@@ -715,7 +715,6 @@ public class UIGeneralRankingPanel : UISlidingPanel
 					CoroutineExtensions.BeginCoroutine(Backend.GetRanking(oAuth, (GeneralRanking ranking) =>
 					{
 						GeneralRanking = ranking;
-						ShowRankingPanel();
 						
 						done = true;
 						if(onComplete != null)

@@ -1202,9 +1202,8 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 	}
 	
 	/// <summary>
-	/// Unlike the week and season flows, the fade and the store purchase sit inside the retry
-	/// action. A retry after a server error therefore starts the whole store purchase again, not
-	/// just the server call.
+	/// As in the week and season flows, a retry after a server error resends the receipt; only
+	/// the fade and the store purchase sit outside it.
 	/// </summary>
 	protected virtual void BuyDoubleForever()
 	{
@@ -1251,7 +1250,11 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 						};
 						MonoBehaviourSingleton<Analytics>.Instance.SendEvent("getGames_double_forever_start", parameters);
 						
-						
+						// Declared first so the lambda can hand itself to OnPurchaseError as the
+						// retry. A retry resends the same receipt without buying again.
+						Action sendReceiptToBackend = null;
+						sendReceiptToBackend = delegate
+						{
 						Backend.DoubleGames(DoubleGamesPeriod.Forever, (purchaseReceipts.Count > 0) ? purchaseReceipts[purchaseReceipts.Count - 1] : null,
 							(int nummaxgames, bool transactionInProgress) =>
 							{
@@ -1275,9 +1278,12 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 								
 								if (OnPurchaseError != null)
 								{
-									OnPurchaseError.Invoke(error, sendInformationToBackend);
+									OnPurchaseError.Invoke(error, sendReceiptToBackend);
 								}
 							}).BeginCoroutine();
+						};
+
+						sendReceiptToBackend();
 					};
 					
 					onError = delegate(IAPPurchasableItem obj)
@@ -1339,7 +1345,7 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 	}
 	
 	/// <summary>
-	/// The retry action wraps the whole flow here as well, so a server-side retry starts a new
+	/// A retry after a server error resends the receipt, as in the other flows, and starts no new
 	/// store purchase.
 	/// </summary>
 	protected virtual void BuyRefill()
@@ -1404,6 +1410,11 @@ public class UIGetMoreGamesPanel : UISlidingPanel
                             Debug.LogError(purchaseReceipts[q]);
                         }
 
+						// Declared first so the lambda can hand itself to OnPurchaseError as the
+						// retry. A retry resends the same receipt without charging again.
+						Action sendReceiptToBackend = null;
+						sendReceiptToBackend = delegate
+						{
 						// Asks for 100000 games. The server answer, which is re-fetched next,
 						// decides the real count.
 						Backend.AddGames(100000, (purchaseReceipts.Count > 0) ?  purchaseReceipts[purchaseReceipts.Count - 1] : null,
@@ -1429,9 +1440,12 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 								
 								if (OnPurchaseError != null)
 								{
-									OnPurchaseError.Invoke(error, sendInformationToBackend);
+									OnPurchaseError.Invoke(error, sendReceiptToBackend);
 								}
 							}).BeginCoroutine();
+						};
+
+						sendReceiptToBackend();
 					};
 					
 					onError = delegate (IAPPurchasableItem obj)
@@ -1481,8 +1495,8 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 	
 	/// <summary>
 	/// Re-arms the purchase guard even if a request is already running. It skips the call while one
-	/// is in flight and clears the flag when that request ends. Errors are ignored, and the next
-	/// poll time decides when to try again.
+	/// is in flight and clears the flag when that request ends. A failed request is tried again a
+	/// minute later.
 	/// </summary>
 	protected virtual IEnumerator GetAvailableGamesInformation()
 	{
@@ -1495,6 +1509,7 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 			yield return Backend.GetAvailableGamesInformation(UpdateAvailableGamesInformation,
 				(error) =>
 				{
+					_nextRequestTime = System.DateTime.Now.AddMinutes(1);
 				}).BeginCoroutine();
 			
 			_retrievingAvailableGames = false;
@@ -1616,8 +1631,8 @@ public class UIGetMoreGamesPanel : UISlidingPanel
             }
 		}
 
-		// Stays true every frame until the server answers and moves the request time forward. The
-		// _retrievingAvailableGames flag keeps this to one request at a time.
+		// Stays true every frame until the server answers, or fails, and moves the request time
+		// forward. The _retrievingAvailableGames flag keeps this to one request at a time.
 		if (time3.TotalSeconds <= 0)
 		{
 			GetAvailableGamesInformation().BeginCoroutine();

@@ -188,6 +188,8 @@ public class UISideBarPanel : UISlidingPanel {
 
             m_BlockColor.PlayForward();
             m_BlockColor.ResetToBeginning();
+
+            m_BlockColor.enabled = false;
         }
         else if (m_IsPlaying)
         {
