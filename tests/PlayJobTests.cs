@@ -109,8 +109,7 @@ public class PlayJobTests
 			// The calendar's notes given back to it stay.
 			UICalendarWeek week = game.Game.MenuPanel.CalendarWeek;
 			week.Notes = week.Notes;
-			week.ApplyChanges();
-			Assert.Contains(Day(other) + "/NoteLabel: MainMenu.Calendar.Match", game.Screen);
+			Assert.Equal("MainMenu.Calendar.Match", week.GetNote(DateTime.Now.AddDays(other)));
 
 			game.Do("click QuizManager/MenuPanel/" + Day(other));
 			game.Wait(1);

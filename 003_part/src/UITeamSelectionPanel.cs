@@ -404,13 +404,6 @@ public class UITeamSelectionPanel : UISlidingPanel
 				delegate(int team, JsonError error)
 				{
 					MonoBehaviourSingleton<BlockInput>.Instance.enabled = false;
-					// Hooked again so the team can be changed and sent once more; a Hide on the way
-					// to the error unhooks them as usual.
-					UIEventListener.Get(this.OkButton.gameObject).onClick += this.OnClick;
-					for (int i = 0; i < this.TeamButtons.Count; ++i)
-					{
-						UIEventListener.Get(this.TeamButtons[i].gameObject).onClick += this.OnClick;
-					}
 					if (this.OnTeamUpdatedError != null)
 					{
 						this.OnTeamUpdatedError(team, error);
