@@ -80,6 +80,7 @@ public class RankingJobTests
 			// Bet 10 on the home win at 1.8: 18 won.
 			Assert.Contains("BetMessageLabel: 10 2-1 18", game.Screen);
 			Assert.True(user.Predictions[0].Seen);
+			Assert.Equal("http://bets.example/match/1", game.Game.ScorePredictionResultPanel.ScorePredictionResult.BetUrl);
 			// A match reported unplayed (-1 to -1) is no home win.
 			Assert.False(new ScorePredictionResult("", 1, 1, 2, -1, -1, 1, 0, 3f, 1.8f, 4f, 0, 0).WinnerGuessed);
 

@@ -28,6 +28,9 @@ public class ShopJobTests
 		using (GameSession game = OpenShop("GoToGetCoinsTopBar", "1200 coins"))
 		{
 			Assert.Contains("500 coins [FFFF00]+ 50 free", game.Screen);
+			PurchasableCoin large = game.Game.m_PurchaseManager.m_PurchasableCoins.Single(p => p.m_Id == "coins.1200");
+			Assert.Equal(new UnityEngine.Vector2(128, 96), large.m_SpriteDimensions);
+			Assert.Equal(new UnityEngine.Vector2(4, 8), large.m_SpritePosition);
 			game.Do(Pack550);
 			game.Until(() => game.Active("DialogPanel"), "the purchase error");
 			Assert.Equal(0, game.Server.Users.Last().Coins);
