@@ -509,7 +509,8 @@ public class MessageManager : UISlidingPanel {
 				session.OnDialogCompleted -= onComplete;
 				session.OnDialogError -= onError;
 
-                bool giveSuccesfull = true;
+                // A cancelled dialog completes too, but only sent requests bring their id back.
+                bool giveSuccesfull = x.Contains("request");
                 if (giveSuccesfull)
                 {
                     Debug.LogError("Literal was true");

@@ -377,7 +377,8 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 			})).BeginCoroutine();
 		});
 		
-		bool refresh = true;
+		// A cancelled dialog completes too, but only a real post brings its id back.
+		bool refresh = url.Contains("post_id");
 		if (refresh) {
 			postFacebook();
 		}
