@@ -725,7 +725,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 					{
 						done = true;
 						if(onError != null)
-							onError(error);
+							onError(e);
 					}));
 				};
 				
@@ -804,6 +804,8 @@ public class UIGeneralRankingPanel : UISlidingPanel
 		{
 			foreach(var groupDescription in groups)
 			{
+				while(number < Groups.Count && Groups[number] == null)
+					++number;
 				if(number >= Groups.Count)
 					break;
 			
@@ -821,7 +823,8 @@ public class UIGeneralRankingPanel : UISlidingPanel
 		
 		for(int i = number; i < Groups.Count; ++i)
 		{
-			Groups[i].gameObject.SetActive(false);
+			if(Groups[i] != null)
+				Groups[i].gameObject.SetActive(false);
 		}
 	}
 	
