@@ -209,7 +209,7 @@ public class QuizGUI : MonoBehaviour
     }
 
     public void GoToAbout(){
-    	CoroutineExtensions.BeginCoroutine( MonoBehaviourSingleton<AutoFade>.Instance.Fade( ShowPanel(PopUpFBLogIn, PanelTransitionTime, null) ) );
+    	CoroutineExtensions.BeginCoroutine( MonoBehaviourSingleton<AutoFade>.Instance.Fade( ShowPanel(AboutPanel, PanelTransitionTime, null) ) );
     }
 
     public void SetPreviousFB()
@@ -1064,6 +1064,8 @@ public class QuizGUI : MonoBehaviour
         SetNotifications(enableNotifications);
 
         Debug.LogError("IsGuest: "+isGuest);
+        MonoBehaviourSingleton<FacebookConnectionManager>.Instance.OnConnectionSuccessful -= OnFacebookConnectionSuccessful;
+        MonoBehaviourSingleton<FacebookConnectionManager>.Instance.OnConnectionError -= OnFacebookConnectionError;
         MonoBehaviourSingleton<FacebookConnectionManager>.Instance.OnConnectionSuccessful += OnFacebookConnectionSuccessful;
         MonoBehaviourSingleton<FacebookConnectionManager>.Instance.OnConnectionError += OnFacebookConnectionError;
 		
@@ -1901,7 +1903,7 @@ public class QuizGUI : MonoBehaviour
                 MonoBehaviourSingleton<Analytics>.Instance.SendEvent("QuizLoading_Lifes", SetDefaultParameters());
                 ActivateGamesPopup();
             }
-            else
+            else if (m_GamesPopup.activeSelf)
                 DeactivateGamesPopup();
 
             m_ShouldLoadGamesPopUpOnMenu = false;
@@ -2025,6 +2027,7 @@ public class QuizGUI : MonoBehaviour
                         _currentPanel.Hide();
                         while (!hidden)
                             yield return null;
+                        _currentPanel.OnHide -= onPanelHidden;
                     }
 
 
@@ -2124,7 +2127,7 @@ public class QuizGUI : MonoBehaviour
         Mixpanel.EnableLogging = true;
         var date = DateTime.Today;
         Mixpanel.SuperProperties.Add("platform", Application.platform.ToString());
-        Mixpanel.SuperProperties.Add("DateMs", 8267286789);
+        Mixpanel.SuperProperties.Add("DateMs", (long)(date - new DateTime(1970, 1, 1)).TotalMilliseconds);
         Mixpanel.SuperProperties.Add("Now", DateTime.Now);
         //END Mixpanel config -------------
 
