@@ -618,7 +618,7 @@ public class UIQuizPanel : UISlidingPanel
 
         for (int i = 0; i < AnswerButtons.Length; i++)
         {
-            // Clicks are accepted only from this point on. Answer removes the handlers again.
+            // Clicks are accepted only from this point on. Answer or OnTimeout removes the handlers again.
             UIEventListener.Get(AnswerButtons[i].gameObject).onClick += OnAnswer;
         }
     }
@@ -680,6 +680,7 @@ public class UIQuizPanel : UISlidingPanel
             for (int i = 0; i < AnswerButtons.Length; i++)
             {
                 AnswerButtons[i].collider.enabled = false;
+                UIEventListener.Get(AnswerButtons[i].gameObject).onClick -= OnAnswer;
             }
             // -1 marks "no selection", which turns every option except the correct one red.
             ShowAnswer(-1).BeginCoroutine();
