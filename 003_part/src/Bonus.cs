@@ -100,8 +100,8 @@ public class Bonus: IEquatable<Bonus>
 			int id;
 			// The id may come under "ID" or "bonusID". A present but null value counts as missing.
 			// Going through ToString accepts a boxed number or a numeric string.
-			if((json.TryGetValue(IdJsonProperty, out work) ||
-				json.TryGetValue("bonusID", out work)) && work != null) {
+			if((json.TryGetValue(IdJsonProperty, out work) && work != null) ||
+				(json.TryGetValue("bonusID", out work) && work != null)) {
 				id = Int32.Parse(work.ToString());
 			} else {
 				// An id is required. Without one no Bonus is built.
