@@ -430,7 +430,7 @@ public class QuizlyBackend : IQuestionRepository
 
 				if (onComplete != null)
 				{
-                    onComplete(l_Username, l_AvatarUrl, l_TeamId, true, l_EnableNotifications, true);
+                    onComplete(l_Username, l_AvatarUrl, l_TeamId, true, l_EnableNotifications, false);
 				}
 			}
 			catch (Exception exception)
@@ -1181,7 +1181,7 @@ public class QuizlyBackend : IQuestionRepository
                 Debug.Log("Try");
 				if (onComplete != null)
 				{
-                    onComplete(product, null);
+                    onComplete(product, data);
 				}
 			}
 			catch (Exception exception)
