@@ -85,6 +85,15 @@ public class PlayJobTests
 	{
 		using (GameSession game = new GameSession())
 		{
+			// On a Sunday a week from Monday shows the Monday six days before first, and a click on it says so.
+			DateTime sunday = DateTime.Now.Date.AddDays(-(int)DateTime.Now.DayOfWeek);
+			DateTime clicked = default(DateTime);
+			game.Game.MenuPanel.CalendarWeek.OnClick += (widget, date) => clicked = date;
+			game.Game.MenuPanel.SetCalendarInformation(new CalendarInformation(sunday), DayOfWeek.Monday, null);
+			Assert.Contains("CalendarWeek/TweenScale/TweenScale/DayPrefab(Clone)/DayLabel: " + sunday.AddDays(-6).Day + "\n", game.Screen);
+			game.Do("click QuizManager/MenuPanel/CalendarWeek/TweenScale/TweenScale/DayPrefab(Clone)");
+			Assert.Equal(sunday.AddDays(-6), clicked);
+
 			int other = DateTime.Now.DayOfWeek == DayOfWeek.Monday ? 1 : -1;
 			game.Game.MenuPanel.SetCalendarInformation(new CalendarInformation(DateTime.Now), DayOfWeek.Monday, DateTime.Now.AddDays(other));
 			Assert.Contains(Day(other) + "/NoteLabel: MainMenu.Calendar.Match", game.Screen);

@@ -383,9 +383,8 @@ public class UICalendarWeek : UICalendarWidget
 		{
 			if (_days[i].gameObject == button)
 			{
-				// Slot to weekday to date. In CenterCurrentDate mode the ±3 folding in GetDate
-				// matches the slot layout.
-				RaiseOnClick(GetDate(GetDayOfWeek(i)));
+				// Dated as ApplyChanges dates the slot: by its distance from the current slot.
+				RaiseOnClick(_calendar.AddDays(_currentTime, i - GetIndex(_calendar.GetDayOfWeek(_currentTime))));
 			}
 		}
 	}
