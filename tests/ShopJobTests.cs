@@ -31,6 +31,12 @@ public class ShopJobTests
 			game.Do(Pack550);
 			game.Until(() => game.Active("DialogPanel"), "the purchase error");
 			Assert.Equal(0, game.Server.Users.Last().Coins);
+
+			// With the server gone, the coin count reports its error.
+			game.Server.Stop();
+			JsonError failed = null;
+			BRANOLIO.Extensions.UnityEngine.CoroutineExtensions.BeginCoroutine(game.Game.GetBackend().GetNumberOfCoins(coins => { }, error => failed = error));
+			game.Until(() => failed != null, "the coin count's error");
 		}
 	}
 

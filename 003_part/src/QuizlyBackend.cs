@@ -550,7 +550,10 @@ public class QuizlyBackend : IQuestionRepository
 		delegate(JsonError error)
 		{
 			Debug.LogError("Error: " + error.Error);
-		
+			if (onError != null)
+			{
+				onError(error);
+			}
 		}).BeginCoroutine();
 
 	}
