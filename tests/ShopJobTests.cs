@@ -28,6 +28,10 @@ public class ShopJobTests
 		using (GameSession game = OpenShop("GoToGetCoinsTopBar", "1200 coins"))
 		{
 			Assert.Contains("500 coins [FFFF00]+ 50 free", game.Screen);
+			// Four packs, three a column: the fourth heads the second column, and the list scrolls over the first column's three rows.
+			UnityEngine.BoxCollider list = game.Game.GetCoinsPanel.m_Grid.GetComponent<UnityEngine.BoxCollider>();
+			Assert.True(list.enabled);
+			Assert.Equal(300, list.size.y);
 			game.Do(Pack550);
 			game.Until(() => game.Active("DialogPanel"), "the purchase error");
 			Assert.Equal(0, game.Server.Users.Last().Coins);

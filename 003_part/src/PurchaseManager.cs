@@ -243,8 +243,10 @@ public class PurchaseManager : MonoBehaviour
 				//Por fin ponemos el objeto hermano en su sitio
 				nextObject.transform.localPosition = reposition2;
 			}
-			// The content height is taken from the last button, which assumes it sits lowest.
-			size.y = Mathf.Abs(buttons[count - 1].transform.localPosition.y) + buttons[count - 1].transform.FindChild("Background").GetComponent<UISprite>().height;
+			// The content height is taken from the lowest button: the last one by rows, the last
+			// of the first column by columns.
+			int lowest = m_SortByRows ? count - 1 : Mathf.Min(count, m_NumberOfElements) - 1;
+			size.y = Mathf.Abs(buttons[lowest].transform.localPosition.y) + buttons[lowest].transform.FindChild("Background").GetComponent<UISprite>().height;
 			//Lo que estamos haciendo es asignar el tamaño correcto despues de todo el reprocesamiento para que la UIScrollView se le quede pequeña a larga dependiendo del tamaño del boxcollider
 			collider.enabled = false;
 			if(size.y > parentObjectHeight)//Solo si el tamaño es mayor que el tamaño del parent ya damos por bueno el Scrollbar
