@@ -278,6 +278,24 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 			DoubleOneSeasonTransactionInProgress.Item = item;
 		}
         
+        item = IAP.GetPurchasableItemById(IAPDoubleGamesForever);
+
+        if (item == null && Application.isEditor)
+        {
+            item = new IAPPurchasableItem();
+            item.Name = "<Double Games (forever)>";
+            item.Description = "<Double Games (forever)>";
+        }
+
+		if (BuyForeverButton != null)
+		{
+			BuyForeverButton.Item = item;
+		}
+
+		if (DoubleForeverTransactionInProgress != null)
+		{
+			DoubleForeverTransactionInProgress.Item = item;
+		}
  
     }
 	
