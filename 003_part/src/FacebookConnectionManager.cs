@@ -182,7 +182,7 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 					if (result == null)
 						GraphRequestCompleted(obj);
 					else
-						GraphRequestError(P31Error.errorFromJson(string.Format("{{\"message\"=\"{0}\"}}", error)));
+						GraphRequestError(P31Error.errorFromJson(MiniJSON.Json.Serialize(new Dictionary<string, object> { { "message", error } })));
 
 					completionHandler(result, obj);
 				}
