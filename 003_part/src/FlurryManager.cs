@@ -61,7 +61,7 @@ public class FlurryManager : MonoBehaviourSingleton<FlurryManager>
 
 	public virtual void SendEvent(string eventName, Dictionary<string, string> parameters)
 	{
-		// In the editor, the log message is built but never written, and the event is not sent.
+		// In the editor, the event is written to the log and not sent.
 		if (Application.isEditor)
 		{
 			StringBuilder logMsg = new StringBuilder();
@@ -74,6 +74,7 @@ public class FlurryManager : MonoBehaviourSingleton<FlurryManager>
 					logMsg.Append("\n\t\t\t").Append(p.Key).Append("=").Append(p.Value);
 				}
 			}
+			Debug.Log(logMsg.ToString());
 			return;
 		}
 
