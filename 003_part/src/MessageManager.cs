@@ -89,8 +89,8 @@ public class MessageManager : UISlidingPanel {
         sliderPack.transform.localPosition = Vector3.up * 104;
 
         // Children are unparented before DestroyImmediate, so the grid is empty before any request
-        // rows are added.
-        foreach (Transform child in sliderPack.transform)
+        // rows are added. A copy is walked, as unparenting changes the transform's children.
+        foreach (Transform child in sliderPack.transform.Cast<Transform>().ToList())
         {
             child.parent = null;
             DestroyImmediate(child.gameObject);
