@@ -102,10 +102,18 @@ public class UIGetMoreGamesBar : UISlidingPanel
 		if (!this._retrievingAvailableGames)
 		{
 			this._retrievingAvailableGames = true;
-			yield return Backend.GetAvailableGamesInformation(UpdateAvailableGamesInformation, error => { }).BeginCoroutine();
+			JsonError failed = null;
+			yield return Backend.GetAvailableGamesInformation(UpdateAvailableGamesInformation, error => { failed = error; }).BeginCoroutine();
 
 			// We retrieve information twice so the backend is sure it's ok with the current number of available games
-			yield return Backend.GetAvailableGamesInformation(UpdateAvailableGamesInformation, error => { }).BeginCoroutine();
+			yield return Backend.GetAvailableGamesInformation(UpdateAvailableGamesInformation, error => { failed = error; }).BeginCoroutine();
+			// A failed request is logged, and the next one waits the minute the bar waits when no
+			// timer runs, instead of following at once.
+			if (failed != null)
+			{
+				Debug.LogError("Error: " + failed.Error);
+				yield return new WaitForSeconds(60);
+			}
 			this._retrievingAvailableGames = false;
 		}
 	}
@@ -182,6 +190,7 @@ public class UIGetMoreGamesBar : UISlidingPanel
 				l_Vect.x += l_Text.width + m_WatchExtraDistance;
 
 				Debug.LogError("l_Vect: " + l_Vect);
+				Watch.transform.localPosition = l_Vect;
 
 				m_AlreadySetWatch = true;
 			}
