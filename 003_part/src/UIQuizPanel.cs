@@ -427,10 +427,10 @@ public class UIQuizPanel : UISlidingPanel
     
     protected virtual IEnumerator ShowCorrectAnswer(IQuizAnswer answer)
     {
-        Dictionary<string, string> parameters = new Dictionary<string, string>();
+        Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
 
-        // The status stays "timeout" only if the loop below never runs. Otherwise each pass
-        // overwrites it. The dictionary is not passed to SendEvent.
+        // Each pass below sets the same status (right, wrong or timed out), which SendEvent
+        // sends with the default parameters.
         parameters["estado"] = "timeout";
         for (int i = 0; i < AnswerButtons.Length; i++)
         {
@@ -475,7 +475,7 @@ public class UIQuizPanel : UISlidingPanel
             }
             else
             {
-                parameters["estado"] = "error";
+                parameters["estado"] = answer.SelectedAnswer < 0 ? "timeout" : "error";
                 GetComponent<AudioSource>().Stop();
                 GetComponent<AudioSource>().clip = WrongAnswerSound;
                 GetComponent<AudioSource>().Play();
@@ -483,7 +483,7 @@ public class UIQuizPanel : UISlidingPanel
 
             button.UpdateColor(false, false);
         }
-        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Game_Preg"+questionNumber.ToString(), m_QuizManager.SetDefaultParameters(), false);
+        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Game_Preg"+questionNumber.ToString(), parameters, false);
         // Holds the coloured result on screen for one second before the next question loads.
         yield return new WaitForSeconds(1.0f);
     }
