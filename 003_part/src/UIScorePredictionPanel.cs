@@ -65,7 +65,7 @@ public class UIScorePredictionPanel : UISlidingPanel
 				TeamDBO team2 = m_SkinManager.m_DAO.GetById (value.VisitingTeam);
 				if (team1 != null && team2 != null) {
 					if (MatchNumberLabel != null) {
-						MatchNumberLabel.text = Localization.Get ("MainMenu.Calendar.Liga") + " " + value.MatchNumber;
+						MatchNumberLabel.text = Localization.Get (MatchNumberLocalizationKey) + " " + value.MatchNumber;
 					}
 					if (MatchDateLabel != null) {
 						MatchDateLabel.text = value.DateString;

@@ -79,7 +79,7 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 				{
 					if (MatchNumberLabel != null)
 					{
-						MatchNumberLabel.text = Localization.Get("MainMenu.Calendar.Liga") + " " + value.MatchNumber;
+						MatchNumberLabel.text = Localization.Get(MatchNumberLocalizationKey) + " " + value.MatchNumber;
 					}
 					if (Team1Crest != null)
 					{
@@ -309,9 +309,9 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 			Analytics.Instance.SendEvent ("mypoints_clickfb", newParameters, false);
 
 			// The description format receives the total shown on screen, then the local team name,
-			// then the visiting team name. It relies on the team records from the last non-null
-			// result.
-			string description = string.Format (Localization.Get (FBDescriptionLocalizationKey), TotalLabel.CurrentValue, _team1.Name, _team2.Name);
+			// then the visiting team name, taken from the team records of the last non-null
+			// result; a team not in the database gives an empty name.
+			string description = string.Format (Localization.Get (FBDescriptionLocalizationKey), TotalLabel.CurrentValue, _team1 != null ? _team1.Name : string.Empty, _team2 != null ? _team2.Name : string.Empty);
 			string title = Localization.Get (FBTitleLocalizationKey);
 
 			Debug.Log(title + " --> " + description);
