@@ -202,9 +202,9 @@ public class UISlidingPanel : MonoBehaviour {
 		_wasAlreadyVisible = this._gameObject.activeSelf;
 		if (!this._wasAlreadyVisible)
 		{
-			// Unlike the hide path, an active parent means instant show; the tween only runs while
-			// the parent is inactive.
-			if (time < float.Epsilon || this.direction == Direction.None || this._gameObject.activeInHierarchy)
+			// As on the hide path, an inactive parent means instant show, as a tween there would
+			// not run.
+			if (time < float.Epsilon || this.direction == Direction.None || (this._transform.parent != null && !this._transform.parent.gameObject.activeInHierarchy))
 			{
 				this._gameObject.SetActive(true);
 				CoroutineExtensions.DelayOneFrame(() => this.OnShowFinished());
