@@ -88,6 +88,7 @@ public class MessageGUIElement : MonoBehaviour {
 				} else {
 					Debug.LogError (url + "\n" + www.error);
 				}
+				www.Dispose ();
 			} else {
 				Photo.mainTexture = MonoBehaviourSingleton<DefaultTextures>.Instance.DefaultAvatar;
 			}

@@ -415,6 +415,7 @@ public class UIOptionsPanel : UISlidingPanel
 				{
 					Debug.LogError(w.error);
 				}
+				w.Dispose();
 			}
 			else
 			{

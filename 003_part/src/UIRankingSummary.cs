@@ -16,6 +16,8 @@ public class UIRankingSummary : MonoBehaviour
     public UITexture PlayerTexture;
 
     protected RankingSummary _rankingSummary;
+    // The address of the latest avatar asked for; an earlier download that ends later is dropped.
+    protected string _avatarUrl;
 
     public RankingSummary RankingSummary
     {
@@ -54,6 +56,7 @@ public class UIRankingSummary : MonoBehaviour
 
     public virtual IEnumerator UpdateAvatar(string url)
     {
+        _avatarUrl = url;
         if (PlayerTexture != null)
         {
             if (!string.IsNullOrEmpty(url))
@@ -66,12 +69,16 @@ public class UIRankingSummary : MonoBehaviour
 
                 if (string.IsNullOrEmpty(www.error))
                 {
-                    PlayerTexture.mainTexture = www.textureNonReadable;
+                    if (url == _avatarUrl)
+                    {
+                        PlayerTexture.mainTexture = www.textureNonReadable;
+                    }
                 }
                 else
                 {
                     Debug.LogError(www.error);
                 }
+                www.Dispose();
             }
             else
             {

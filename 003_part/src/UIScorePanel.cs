@@ -588,6 +588,7 @@ public class UIScorePanel : UISlidingPanel
                 {
                     Debug.LogError(www.error);
                 }
+                www.Dispose();
             }
             else
             {

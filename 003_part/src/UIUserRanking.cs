@@ -94,6 +94,7 @@ public class UIUserRanking : MonoBehaviour
                 {
                     Debug.LogError(url + "\n" + www.error);
                 }
+                www.Dispose();
             }
             else
             {

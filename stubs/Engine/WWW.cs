@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-	public class WWW
+	public class WWW : IDisposable
 	{
 		readonly string m_Url;
 		volatile bool m_Done;
@@ -32,6 +32,9 @@ namespace UnityEngine
 		public string error { get { return m_Done ? m_Error : null; } }
 		public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
 		public Texture2D textureNonReadable { get { return new Texture2D(2, 2); } }
+
+		/// <summary>Unity frees the request's native buffers here; the stand-in lets go of the body.</summary>
+		public void Dispose() { m_Bytes = new byte[0]; }
 
 		void Run(byte[] postData, Dictionary<string, string> headers)
 		{
