@@ -197,9 +197,9 @@ public class UIScorePanel : UISlidingPanel
         CorrectAnswersLabel.text = _score.CorrectAnswers.ToString();
 
         // Buttons are put at their tween start positions so they can slide in after the bonuses.
-        NextButtonRoot.transform.position = NextButtonRoot.from;
+        NextButtonRoot.transform.localPosition = NextButtonRoot.from;
         NextButton.isEnabled = false;
-        PlayAgainButtonRoot.transform.position = PlayAgainButtonRoot.from;
+        PlayAgainButtonRoot.transform.localPosition = PlayAgainButtonRoot.from;
         PlayAgainButton.isEnabled = false;
 
         CurrentPlayerNickname.text = string.Empty;
@@ -245,7 +245,10 @@ public class UIScorePanel : UISlidingPanel
         Show_Impl(time);
         NextButton.isEnabled   = true;
         PlayAgainButton.isEnabled = true;
+        // Each hook is taken off first, so a show never adds a second one.
+        UIEventListener.Get(NextButton.gameObject).onClick     -= OnClick;
         UIEventListener.Get(NextButton.gameObject).onClick     += OnClick;
+        UIEventListener.Get(PlayAgainButton.gameObject).onClick   -= OnClick;
         UIEventListener.Get(PlayAgainButton.gameObject).onClick   += OnClick;
     }
 
@@ -272,7 +275,9 @@ public class UIScorePanel : UISlidingPanel
     {
         if (!_wasAlreadyVisible)
         {
+            UIEventListener.Get(NextButton.gameObject).onClick   -= OnClick;
             UIEventListener.Get(NextButton.gameObject).onClick   += OnClick;
+            UIEventListener.Get(PlayAgainButton.gameObject).onClick -= OnClick;
             UIEventListener.Get(PlayAgainButton.gameObject).onClick += OnClick;
         }
 
