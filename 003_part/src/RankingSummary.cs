@@ -131,7 +131,8 @@ public class RankingSummary
                 // server's position is compared against it.
                 int? localPosition = _localStorage.GetPosition();
                 if (!localPosition.HasValue)
-                    localPosition = int.Parse(ranking[GlobalRankingJsonProperty].ToString());
+                    try { localPosition = int.Parse(ranking[GlobalRankingJsonProperty].ToString()); }
+                    catch { localPosition = null; }
                 
                 UserRanking globalRanking;
                 // Any parse error is logged and leaves GlobalRanking null, while the group list is
