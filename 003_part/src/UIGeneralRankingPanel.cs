@@ -1109,14 +1109,14 @@ public class UIGeneralRankingPanel : UISlidingPanel
 		if(SearchPanel.gameObject.activeInHierarchy)
 		{
 			// Join is offered only for the exact text last searched, ignoring case, and only when
-			// no result already has that name, meaning a new group would be created or joined by
+			// no shown result already has that name, meaning a new group would be created or joined by
 			// name. Any edit to the text hides it until the next search.
 			if(!string.IsNullOrEmpty(_lastSearch) && string.Equals(_lastSearch, SearchGroupInput.value, StringComparison.InvariantCultureIgnoreCase))
 			{
 				bool enableJoin = true;
 				foreach(var group in Groups)
 				{
-					if(group.GroupRankingDescription != null && string.Equals(_lastSearch, group.GroupRankingDescription.Name,  StringComparison.InvariantCultureIgnoreCase))
+					if(group.gameObject.activeSelf && group.GroupRankingDescription != null && string.Equals(_lastSearch, group.GroupRankingDescription.Name,  StringComparison.InvariantCultureIgnoreCase))
 					{
 						enableJoin = false;
 					}
