@@ -2056,6 +2056,7 @@ public class QuizGUI : MonoBehaviour
                     panel.Show(time);
                     while (!visible)
                         yield return null;
+                    panel.OnShow -= onPanelShown;
                 }
             }
         }
