@@ -31,9 +31,19 @@ public class ShopJobTests
 			PurchasableCoin large = game.Game.m_PurchaseManager.m_PurchasableCoins.Single(p => p.m_Id == "coins.1200");
 			Assert.Equal(new UnityEngine.Vector2(128, 96), large.m_SpriteDimensions);
 			Assert.Equal(new UnityEngine.Vector2(4, 8), large.m_SpritePosition);
+			// Four packs, three a column: the fourth heads the second column, and the list scrolls over the first column's three rows.
+			UnityEngine.BoxCollider list = game.Game.GetCoinsPanel.m_Grid.GetComponent<UnityEngine.BoxCollider>();
+			Assert.True(list.enabled);
+			Assert.Equal(300, list.size.y);
 			game.Do(Pack550);
 			game.Until(() => game.Active("DialogPanel"), "the purchase error");
 			Assert.Equal(0, game.Server.Users.Last().Coins);
+
+			// With the server gone, the coin count reports its error.
+			game.Server.Stop();
+			JsonError failed = null;
+			BRANOLIO.Extensions.UnityEngine.CoroutineExtensions.BeginCoroutine(game.Game.GetBackend().GetNumberOfCoins(coins => { }, error => failed = error));
+			game.Until(() => failed != null, "the coin count's error");
 		}
 	}
 

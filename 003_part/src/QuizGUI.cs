@@ -2059,6 +2059,7 @@ public class QuizGUI : MonoBehaviour
                     panel.Show(time);
                     while (!visible)
                         yield return null;
+                    panel.OnShow -= onPanelShown;
                 }
             }
         }
