@@ -324,8 +324,9 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 		FacebookManager.dialogCompletedWithUrlEvent -= DialogCompleted;
 		FacebookManager.dialogFailedEvent -= DialogError;
 
-		// An empty or null URL is treated as a cancelled dialog.
-		if (!string.IsNullOrEmpty(url))
+		// A cancelled dialog completes too: only a URL with the id of a post or of sent requests
+		// is a completed one.
+		if (!string.IsNullOrEmpty(url) && (url.Contains("post_id") || url.Contains("request")))
 		{
 			if (OnDialogCompleted != null) OnDialogCompleted(url);
 		}

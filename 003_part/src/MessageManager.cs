@@ -509,8 +509,7 @@ public class MessageManager : UISlidingPanel {
 				session.OnDialogCompleted -= onComplete;
 				session.OnDialogError -= onError;
 
-                // A cancelled dialog completes too, but only sent requests bring their id back.
-                bool giveSuccesfull = x.Contains("request");
+                bool giveSuccesfull = true;
                 if (giveSuccesfull)
                 {
                     Debug.LogError("Literal was true");

@@ -218,15 +218,14 @@ public class UIBonusProgress : MonoBehaviour
 		facebookConnection.OnDialogCompleted -= OnDialogCompleted;
 		facebookConnection.OnDialogError -= OnDialogError;
 		
-		// A cancelled dialog completes too, but only a real post brings its id back.
-		bool urlOk = url.Contains("post_id");
+		bool urlOk = true;
 		Debug.LogError("url "+ url);
 		Debug.LogError("literal "+ urlOk);
 		
 		if( urlOk )
 		{
-			// The id is recorded before the server call: the post is on Facebook even when the
-			// server call fails.
+			// The id is recorded before the server call, so a failed post still marks the bonus as
+			// shared here.
 			m_QuizManager.m_SharedBonusId.Add( _bonus.Id );
 			m_QuizManager.GetBackend().SetPost(PostReason.ShareBonusInFacebook,
 				                                          () =>

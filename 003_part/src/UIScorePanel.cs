@@ -658,13 +658,6 @@ public class UIScorePanel : UISlidingPanel
         Facebook.OnDialogCompleted -= OnDialogCompleted;
         Facebook.OnDialogError -= OnDialogError;
 
-        // A cancelled dialog completes too, but only a real post brings its id back.
-        if (!url.Contains("post_id"))
-        {
-            m_ButtonSafeguard = true;
-            return;
-        }
-
         Action postFacebook = null;
         // Declared as null first so the lambda can call itself. A failed post opens the error
         // panel, and once the score panel is shown again the post is retried, with no limit on

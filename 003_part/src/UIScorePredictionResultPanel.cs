@@ -377,8 +377,7 @@ public class UIScorePredictionResultPanel : UISlidingPanel
 			})).BeginCoroutine();
 		});
 		
-		// A cancelled dialog completes too, but only a real post brings its id back.
-		bool refresh = url.Contains("post_id");
+		bool refresh = true;
 		if (refresh) {
 			postFacebook();
 		}
