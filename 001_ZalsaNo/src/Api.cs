@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using ZalsaNo.Models;
+using FlurryWP8SDK.Models;
 
-namespace ZalsaNo
+namespace FlurryWP8SDK
 {
     /// <summary>
     /// Every member is an empty static method, so calls never record, send or validate anything,

@@ -1,10 +1,10 @@
 // Stand-in for the Flurry analytics plug-in (FlurryAgent.Instance). It logs the sessions and events it
-// is given; on the Windows Phone 8 platform it hands them to the Flurry WP8 library (ZalsaNo.Api).
+// is given; on the Windows Phone 8 platform it hands them to the Flurry WP8 library (FlurryWP8SDK.Api).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using ZalsaNo;
-using ZalsaNo.Models;
+using FlurryWP8SDK;
+using FlurryWP8SDK.Models;
 
 public class FlurryAgent
 {

@@ -1,4 +1,4 @@
-namespace ZalsaNo.Models
+namespace FlurryWP8SDK.Models
 {
     /// <summary>
     /// Unknown is the value to pass when the user's gender is not known.

@@ -1,4 +1,4 @@
-namespace ZalsaNo.Models
+namespace FlurryWP8SDK.Models
 {
     /// <summary>
     /// A name and value pair sent with an event.
