@@ -151,10 +151,10 @@ public class LocalStorage
 	public int? GetPosition()
 	{
 		string value = this.Get(LocalStorage.PlayerPrefs_Position);
-		int value2;
-		if (value != null && int.TryParse(value, out value2))
+		int position;
+		if (value != null && int.TryParse(value, out position))
 		{
-			return new int?(value2);
+			return position;
 		}
 		return null;
 	}
@@ -320,22 +320,22 @@ public class LocalStorage
 	{
 		try
 		{
-			int num = 256;
-			System.Text.Encoding utF = System.Text.Encoding.UTF8;
+			int blockSize = 256;
+			System.Text.Encoding encoding = System.Text.Encoding.UTF8;
 			// Rijndael with a 256-bit block, so GetBlockSize() is 32 bytes and the IV below must
 			// be 32 bytes long.
-			IBufferedCipher cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new RijndaelEngine(num)), new ZeroBytePadding());
-			string text = SystemInfo.deviceUniqueIdentifier;
-            string s = EncryptionHelper.SHA256String(text);
-			string s2 = EncryptionHelper.SHA1String(text);
+			IBufferedCipher cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new RijndaelEngine(blockSize)), new ZeroBytePadding());
+			string deviceId = SystemInfo.deviceUniqueIdentifier;
+            string sha256 = EncryptionHelper.SHA256String(deviceId);
+			string sha1 = EncryptionHelper.SHA1String(deviceId);
 			// The key is the first 32 characters of the SHA-256 string, taken as UTF-8 bytes.
-			byte[] bytes = utF.GetBytes(s.Substring(0, num / 8));
+			byte[] key = encoding.GetBytes(sha256.Substring(0, blockSize / 8));
 			// The SHA-1 string is doubled so that it is long enough for a 32-character IV slice.
-			byte[] bytes2 = utF.GetBytes((s2 + s2).Substring(0, cipher.GetBlockSize()));
-			byte[] bytes3 = EncryptionHelper.SymmetricEncryption(cipher, Convert.FromBase64String(encryptedText), bytes, bytes2, false);
+			byte[] iv = encoding.GetBytes((sha1 + sha1).Substring(0, cipher.GetBlockSize()));
+			byte[] decrypted = EncryptionHelper.SymmetricEncryption(cipher, Convert.FromBase64String(encryptedText), key, iv, false);
 			// Zero-byte padding is stripped by content, so a value that really ends in zero bytes
 			// comes back shorter than it was stored.
-			return utF.GetString(bytes3, 0, bytes3.Length);
+			return encoding.GetString(decrypted, 0, decrypted.Length);
 		}
         catch
 		{
@@ -345,21 +345,21 @@ public class LocalStorage
 
 	protected virtual string Encrypt(string plainText)
 	{
-		int num = 256;
-		System.Text.Encoding utF = System.Text.Encoding.UTF8;
-		IBufferedCipher cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new RijndaelEngine(num)), new ZeroBytePadding());
-		string text = SystemInfo.deviceUniqueIdentifier;
-        string s = EncryptionHelper.SHA256String(text);
-        string s2 = EncryptionHelper.SHA1String(text);
-		byte[] bytes = utF.GetBytes(s.Substring(0, num / 8));
-		byte[] bytes2 = utF.GetBytes((s2 + s2).Substring(0, cipher.GetBlockSize()));
+		int blockSize = 256;
+		System.Text.Encoding encoding = System.Text.Encoding.UTF8;
+		IBufferedCipher cipher = new PaddedBufferedBlockCipher(new CbcBlockCipher(new RijndaelEngine(blockSize)), new ZeroBytePadding());
+		string deviceId = SystemInfo.deviceUniqueIdentifier;
+        string sha256 = EncryptionHelper.SHA256String(deviceId);
+        string sha1 = EncryptionHelper.SHA1String(deviceId);
+		byte[] key = encoding.GetBytes(sha256.Substring(0, blockSize / 8));
+		byte[] iv = encoding.GetBytes((sha1 + sha1).Substring(0, cipher.GetBlockSize()));
 		if (plainText == null)
 		{
 			plainText = string.Empty;
 		}
 		// A null value is stored as an encrypted empty string, so reading it back gives an empty
 		// string, not null.
-		byte[] bytes3 = EncryptionHelper.SymmetricEncryption(cipher, utF.GetBytes((plainText == null) ? string.Empty : plainText), bytes, bytes2, true);
-		return Convert.ToBase64String(bytes3);
+		byte[] encrypted = EncryptionHelper.SymmetricEncryption(cipher, encoding.GetBytes((plainText == null) ? string.Empty : plainText), key, iv, true);
+		return Convert.ToBase64String(encrypted);
 	}
 }
