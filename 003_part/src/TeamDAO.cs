@@ -10,11 +10,10 @@ public class TeamDAO : IReadOnlyDAO<TeamDBO>
 
 	protected ReadOnlyCollection<TeamDBO> _list;
 
-	public TeamDAO(List<TeamDBO> m_Teams = null)
+	public TeamDAO(List<TeamDBO> teams = null)
     {
-        List<TeamDBO> list = new List<TeamDBO>();
         // A null list gives an empty DAO instead of failing.
-        list = m_Teams ?? list;
+        List<TeamDBO> list = teams ?? new List<TeamDBO>();
 		this._list = new ReadOnlyCollection<TeamDBO>(list);
 		this._dict = new Dictionary<int, TeamDBO>();
 		for (int i = 0; i < list.Count; i++)
