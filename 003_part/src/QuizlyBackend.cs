@@ -98,7 +98,7 @@ public class QuizlyBackend : IQuestionRepository
     public delegate void onPurchaseError(JsonError error);
 
     // Backend properties and variables
-	protected IBackendRPC _rcp;
+	protected IBackendRPC _rpc;
 	protected string _url;
     //new. cliente version
     protected string m_Version;
@@ -146,7 +146,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		_url = baseUrl;
 		_localStorage = localStorage;
-		_rcp = rpc;
+		_rpc = rpc;
         m_Version = version;
         m_Product = product;
 
@@ -250,7 +250,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SetNotifications;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(List<object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(List<object> data)
         {
             try
             {
@@ -289,7 +289,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SetPassword;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(List<object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(List<object> data)
         {
             try
             {
@@ -329,7 +329,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_Calendar;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -369,7 +369,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		string l_Url = _url + API_Facebook_Connection;
 
-		yield return this._rcp.Invoke(l_Url,  null, null , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(l_Url,  null, null , l_Json, delegate(Dictionary<string, object> data)
 		{
 			try
 			{
@@ -458,7 +458,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		string l_EncryptionKey = _localStorage.GetSharedKey();
 	
-		yield return this._rcp.Invoke(_url + "/pack/getAll", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(_url + "/pack/getAll", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
 		{
 			onComplete(data);
 		},
@@ -476,7 +476,7 @@ public class QuizlyBackend : IQuestionRepository
 		
 		l_Json["User_Id"] = this._localStorage.GetUserId();
 		
-		yield return this._rcp.Invoke(_url + "/booster/getAll", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(_url + "/booster/getAll", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
 		{
 			onComplete(data);
 		
@@ -498,7 +498,7 @@ public class QuizlyBackend : IQuestionRepository
 		l_Json["Pack_Id"] = purchaseId;
 		l_Json["Receipt"] = receipt;
 		
-		yield return this._rcp.Invoke(_url + "/pack/setBuy", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(_url + "/pack/setBuy", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
 		{
 			Int32 l_CoinInfo = Int32.Parse(data["Coins_Total"].ToString());
 			Debug.Log("Coins: " +l_CoinInfo);
@@ -521,7 +521,7 @@ public class QuizlyBackend : IQuestionRepository
 		l_Json["User_Id"] = this._localStorage.GetUserId();
 		l_Json["Booster_Id"] = productId;
 		
-		yield return this._rcp.Invoke(_url + "/booster/setBuy", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(_url + "/booster/setBuy", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
 		{
 			onComplete(data);
 		},
@@ -539,7 +539,7 @@ public class QuizlyBackend : IQuestionRepository
 		
 		l_Json["User_Id"] = this._localStorage.GetUserId();
 		
-		yield return this._rcp.Invoke(_url + "/profile/getCoins/", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(_url + "/profile/getCoins/", this._localStorage.GetUserId() , l_EncryptionKey , l_Json, delegate(Dictionary<string, object> data)
 		{
 			Int32 l_Coins = Int32.Parse(data["Coins_Total"].ToString());
 			Debug.Log("Coins del GetCoinsInfos: " + l_Coins);
@@ -579,7 +579,7 @@ public class QuizlyBackend : IQuestionRepository
 		
         string l_Url = _url + API_CreateAccount;
 
-        yield return this._rcp.Invoke(l_Url, null, null, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, null, null, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -647,7 +647,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_DisconnectFromGroup;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -691,14 +691,14 @@ public class QuizlyBackend : IQuestionRepository
         l_Json["adds"] = this._localStorage.GetAddsSettings();
 		l_Json["deviceid"] = this.m_DeviceId;
         l_Json["platform"] = this.m_Platform;
-		int n;
-        bool l_isNumeric = Int32.TryParse(l_UserId, out n);
+		int l_NumericUserId;
+        bool l_isNumeric = Int32.TryParse(l_UserId, out l_NumericUserId);
 
         if (!string.IsNullOrEmpty(l_UserId) && !string.IsNullOrEmpty(l_EncryptionKey) && l_isNumeric)
         {
             string l_Url = _url + API_Login;
 
-            yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+            yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
             {
                 try
                 {
@@ -813,7 +813,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_JoinToGroup;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -859,7 +859,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_Login;
 
-        yield return this._rcp.Invoke(l_Url, null, null, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, null, null, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1015,7 +1015,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_SetPost;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1057,7 +1057,7 @@ public class QuizlyBackend : IQuestionRepository
         string l_Url = this._url + API_AddGames;
         Debug.LogError("Receipt:");
         Debug.LogError(receipt);
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1100,7 +1100,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		string l_Url = this._url + API_RepeatPetitions;
 	
-		yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
 		{ 
 			try
 			{
@@ -1142,7 +1142,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		string l_Url = this._url + API_ExchangeGamesBetweenUsers;
 
-		yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
 		{
 			try
 			{
@@ -1177,7 +1177,7 @@ public class QuizlyBackend : IQuestionRepository
 		string l_EncryptionKey = this._localStorage.GetSharedKey();
 		string l_UserId = this._localStorage.GetUserId();
 		
-		yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, json, delegate(Dictionary<string, object> data)
+		yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, json, delegate(Dictionary<string, object> data)
 		{
 			try
 			{
@@ -1223,7 +1223,7 @@ public class QuizlyBackend : IQuestionRepository
         string l_Url = this._url + API_DoubleGames;
         Debug.LogError("Receipt:");
         Debug.LogError(receipt);
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1265,7 +1265,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_DoubleGamesRefund;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1303,7 +1303,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_ResetGames;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1341,7 +1341,7 @@ public class QuizlyBackend : IQuestionRepository
 
 		string l_Url = this._url + API_GetMatchInformation;
 		
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1386,7 +1386,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_GetPredictionResult;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1423,7 +1423,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_RetrieveBonusAndAchievements;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1461,7 +1461,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_Ranking;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1497,7 +1497,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_RankingSummary;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1533,7 +1533,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_RankingMain;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1572,7 +1572,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_GetUserInformation;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1624,7 +1624,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_ResetPassword;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1663,7 +1663,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SearchGroup;
         
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1737,7 +1737,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SendConnectionInformation;
 
-        yield return this._rcp.Invoke(l_Url,
+        yield return this._rpc.Invoke(l_Url,
             l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
             {
                 try
@@ -1772,7 +1772,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SendScore;
 
-        yield return this._rcp.Invoke(l_Url,
+        yield return this._rpc.Invoke(l_Url,
             l_UserId, l_EncryptionKey, QuizScore.ToJson(score), delegate(Dictionary<string, object> data)
             {
                 try
@@ -1807,7 +1807,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_SendScorePrediction;
 
-        yield return this._rcp.Invoke(l_Url,
+        yield return this._rpc.Invoke(l_Url,
             l_UserId, l_EncryptionKey, ScorePrediction.ToJson(prediction), delegate(Dictionary<string, object> data)
             {
                 try
@@ -1860,7 +1860,7 @@ public class QuizlyBackend : IQuestionRepository
         string l_Url = this._url + API_SetFacebookAccount;
 
         Debug.LogError("Invoke del LinkAccount");
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1922,7 +1922,7 @@ public class QuizlyBackend : IQuestionRepository
         
         string l_Url = this._url + API_SetFacebookAccount;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -1973,7 +1973,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_UpdateTeam;
 
-        yield return this._rcp.Invoke(l_Url,
+        yield return this._rpc.Invoke(l_Url,
             l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
             {
                 try
@@ -2085,7 +2085,7 @@ public class QuizlyBackend : IQuestionRepository
         Dictionary<string, object> l_Json = new Dictionary<string, object>();
         l_Json["userid"] = l_UserId;
 
-        yield return this._rcp.Invoke(_url + API_GetQuestions, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(_url + API_GetQuestions, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -2148,7 +2148,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = _url + API_GetAvailableGames;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey,
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey,
             l_Json, delegate (Dictionary<string, object> data)
             {
                 try
@@ -2190,7 +2190,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_GetDoubleGames;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
@@ -2269,7 +2269,7 @@ public class QuizlyBackend : IQuestionRepository
 
         string l_Url = this._url + API_GetTimeToGame;
 
-        yield return this._rcp.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
+        yield return this._rpc.Invoke(l_Url, l_UserId, l_EncryptionKey, l_Json, delegate(Dictionary<string, object> data)
         {
             try
             {
