@@ -83,13 +83,13 @@ public class RandomQuestionGenerator : IQuestionRepository
         if (callback != null && question != null && !string.IsNullOrEmpty(question.Question))
         {
             yield return null;
-            string text = question.Question;
+            string questionText = question.Question;
             try
             {
                 // Reads the single digit three characters from the end, as in "...is: 3).", and
                 // turns it into a zero-based index. Text in any other form throws, and then the
                 // callback is never called.
-                int answer = int.Parse(text.Substring(text.Length - 3, 1)) - 1;
+                int answer = int.Parse(questionText.Substring(questionText.Length - 3, 1)) - 1;
                 callback(question, answer);
             }
             catch
