@@ -180,7 +180,7 @@ public class BackendRPC : IBackendRPC {
 				Debug.Log ("else if (remainingRetries > 0){");
 				yield return CoroutineExtensions.BeginCoroutine(
 					Invoke(url, userId, givenKey, json,
-						(object obj) => {response = obj;}, 
+						(object retryResponse) => {response = retryResponse;}, 
 						(JsonError e) => {error = e;}, 
 						remainingRetries - 1)
 				);
