@@ -248,10 +248,9 @@ public class UIOptionsPanel : UISlidingPanel
 		}
 		else if (MusicButton != null && button.Equals(MusicButton.gameObject))
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary = m_QuizManager.SetDefaultParameters();
-			dictionary.Add("Settings_MusicState", MusicButton.Selected.ToString());
-			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Music", dictionary);
+			Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
+			parameters.Add("Settings_MusicState", MusicButton.Selected.ToString());
+			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Music", parameters);
 			if (this.OnMusicMuted != null)
 			{
 				// Muted is the inverse of Selected: a selected music button means music is on.
@@ -260,10 +259,9 @@ public class UIOptionsPanel : UISlidingPanel
 		}
 		else if (SoundEffectsButton != null && button.Equals(SoundEffectsButton.gameObject))
 		{
-			Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-			dictionary2 = m_QuizManager.SetDefaultParameters();
-			dictionary2.Add("Settings_EffectsState", SoundEffectsButton.Selected.ToString());
-			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Effects", dictionary2);
+			Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
+			parameters.Add("Settings_EffectsState", SoundEffectsButton.Selected.ToString());
+			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Effects", parameters);
 			if (this.OnSoundEffectsMuted != null)
 			{
 				this.OnSoundEffectsMuted(!SoundEffectsButton.Selected);
@@ -280,10 +278,9 @@ public class UIOptionsPanel : UISlidingPanel
 		}
 		else if (button.Equals(NotificationButton.gameObject))
 		{
-			Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
-			dictionary3 = m_QuizManager.SetDefaultParameters();
-			dictionary3.Add("Settings_PushState", NotificationButton.Selected.ToString());
-			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Push", dictionary3);
+			Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
+			parameters.Add("Settings_PushState", NotificationButton.Selected.ToString());
+			MonoBehaviourSingleton<Analytics>.Instance.SendEvent("Settings_Push", parameters);
 		}
 	}
 
