@@ -360,13 +360,13 @@ public class UIOptionsPanel : UISlidingPanel
 	{
 		if (this.OnLogoutRequested != null)
 		{
-			string text = PasswordInput.value;
-			string text2 = RepeatPasswordInput.value;
+			string password = PasswordInput.value;
+			string repeatPassword = RepeatPasswordInput.value;
 			if (_hasPassword || _hasFacebook || m_QuizManager.m_GuestUser)
 			{
 				this.OnLogoutRequested();
 			}
-			else if (string.IsNullOrEmpty(text) || !string.Equals(text, text2))
+			else if (string.IsNullOrEmpty(password) || !string.Equals(password, repeatPassword))
 			{
 				PasswordHighlight.ResetToBeginning();
 				PasswordHighlight.Play(true);
@@ -377,7 +377,7 @@ public class UIOptionsPanel : UISlidingPanel
 			{
 				// Logout is requested only after the password has been saved; on failure the user
 				// stays logged in and OnError is raised.
-				Backend.ChangePassword(text, delegate
+				Backend.ChangePassword(password, delegate
 				{
 					this.OnLogoutRequested();
 				}, delegate(JsonError error)
@@ -428,14 +428,14 @@ public class UIOptionsPanel : UISlidingPanel
 	{
 		PasswordLabel.gameObject.SetActive(string.IsNullOrEmpty(PasswordInput.value));
 		RepeatPasswordLabel.gameObject.SetActive(string.IsNullOrEmpty(RepeatPasswordInput.value));
-		bool flag = string.IsNullOrEmpty(PasswordInput.value);
-		bool flag2 = string.Equals(PasswordInput.value, RepeatPasswordInput.value);
+		bool passwordEmpty = string.IsNullOrEmpty(PasswordInput.value);
+		bool passwordsMatch = string.Equals(PasswordInput.value, RepeatPasswordInput.value);
 		// Save is enabled only for a non-empty password typed the same twice.
-		SavePasswordButton.collider.enabled = !flag && flag2;
+		SavePasswordButton.collider.enabled = !passwordEmpty && passwordsMatch;
 		SavePasswordButton.UpdateColor(SavePasswordButton.collider.enabled, true);
 		// Logout stays enabled when both fields are empty, because two empty strings count as
 		// equal.
-		LogoutButton.collider.enabled = flag2;
+		LogoutButton.collider.enabled = passwordsMatch;
 		LogoutButton.UpdateColor(LogoutButton.collider.enabled, true);
 	}
 }
