@@ -74,9 +74,9 @@ public class UILoginPanel : UISlidingPanel
     public virtual void ConnectWithFacebook() {
         Debug.LogError("Connect del login");
 
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-        dictionary.Add("Login", "Facebook");
-        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("openlogin_start", dictionary, false);
+        Dictionary<string, string> parameters = new Dictionary<string, string>();
+        parameters.Add("Login", "Facebook");
+        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("openlogin_start", parameters, false);
         // Connect with Facebook.        
         FacebookConnectionManager facebookConnectionManager = MonoBehaviourSingleton<FacebookConnectionManager>.Instance;
         facebookConnectionManager.OnConnectionSuccessful += OnFacebookLogin;
@@ -89,9 +89,9 @@ public class UILoginPanel : UISlidingPanel
         facebookConnectionManager.OnConnectionSuccessful -= OnFacebookLogin;
         facebookConnectionManager.OnConnectionError -= OnFacebookLoginError;
 
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-        dictionary.Add("Login", "Facebook");
-        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("openLogin_success", dictionary, false);
+        Dictionary<string, string> parameters = new Dictionary<string, string>();
+        parameters.Add("Login", "Facebook");
+        MonoBehaviourSingleton<Analytics>.Instance.SendEvent("openLogin_success", parameters, false);
 
         if (OnFacebookConnectionRequested != null) {
             OnFacebookConnectionRequested(oAuth);
@@ -161,9 +161,9 @@ public class UILoginPanel : UISlidingPanel
         if (button == this.CreateAccountWithFacebookButton.gameObject) {
             //Si no se ha seleccionado el checkbox mostrar mensaje de error
             if (!m_AgeButton.Selected) {
-                Dictionary<string, string> dictionary = QuizManager.SetDefaultParameters();
+                Dictionary<string, string> parameters = QuizManager.SetDefaultParameters();
                 Analytics analytics = MonoBehaviourSingleton<Analytics>.Instance;
-                analytics.SendEvent("Login_FB_Failed", dictionary, false);
+                analytics.SendEvent("Login_FB_Failed", parameters, false);
                 m_Warning.ResetToBeginning();
                 m_Warning.Play();
             } else {
@@ -199,10 +199,10 @@ public class UILoginPanel : UISlidingPanel
         } else if (button == this.CreateAccountEmailButton.gameObject) {
             //Si no se ha seleccionado el checkbox mostrar mensaje de error
             if (!m_AgeButton.Selected) {
-                Dictionary<string, string> dictionary = QuizManager.SetDefaultParameters();
+                Dictionary<string, string> parameters = QuizManager.SetDefaultParameters();
                 
                 Analytics analytics = MonoBehaviourSingleton<Analytics>.Instance;
-                analytics.SendEvent("Login_Email_Failed", dictionary, false);
+                analytics.SendEvent("Login_Email_Failed", parameters, false);
                 Debug.LogError("Warning Play");
                 m_Warning.ResetToBeginning();
                 m_Warning.Play();

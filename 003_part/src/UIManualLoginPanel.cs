@@ -53,19 +53,19 @@ public class UIManualLoginPanel : UISlidingPanel
                 // successful login produces no event.
                 if (this.OnLogin != null) {
                     Debug.LogError("OnLogin");
-                    Dictionary<string, string> dictionary = m_QuizManager.SetDefaultParameters();
-                    dictionary.Add("Email", email);
+                    Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
+                    parameters.Add("Email", email);
                     Analytics analytics = MonoBehaviourSingleton<Analytics>.Instance;
-                    analytics.SendEvent("Pass_Next_Success", dictionary, false);
+                    analytics.SendEvent("Pass_Next_Success", parameters, false);
                     this.OnLogin(nickname, avatarUrl, teamId, hasFacebook, enableNotifications, guest);
                 }
            },
            (error) => {
                 Debug.LogError("MalPassword");
-                Dictionary<string, string> dictionary = m_QuizManager.SetDefaultParameters();
-                dictionary.Add("Email", email);
+                Dictionary<string, string> parameters = m_QuizManager.SetDefaultParameters();
+                parameters.Add("Email", email);
                 Analytics analytics = MonoBehaviourSingleton<Analytics>.Instance;
-                analytics.SendEvent("Pass_Next_Failed", dictionary, false);
+                analytics.SendEvent("Pass_Next_Failed", parameters, false);
                 if (this.OnLoginError != null) {
                     this.OnLoginError(email, password, error);
                 }
