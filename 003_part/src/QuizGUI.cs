@@ -983,7 +983,7 @@ public class QuizGUI : MonoBehaviour
                DialogPanel.Title.text = error.Status.ToString();
                DialogPanel.Text.text = error.Error;
 
-           }else if((int)error.Status > -9999)
+           }else if(error.Status > JsonStatus.UnknownError)
             {
                 string title = Localization.Get("Error."+error.Status.ToString());
                 string description = Localization.Get("Error."+error.Error);
