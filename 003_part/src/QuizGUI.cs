@@ -443,8 +443,7 @@ public class QuizGUI : MonoBehaviour
         Action retryAction = null;
         if (error != null && (error.Status == JsonStatus.PageNotFound || error.Status == JsonStatus.GatewayTimeout))
             retryAction = () => { ManualLoginPanel.Login(email, password); };
-        Action closeAction = null;
-        closeAction = () =>
+        Action closeAction = () =>
         {
             CoroutineExtensions.BeginCoroutine(ShowPanel(ManualLoginPanel, PanelTransitionTime, null));
         };
