@@ -2018,7 +2018,7 @@ public class QuizGUI : MonoBehaviour
 
                     if (_currentPanel != panel)
                     {
-                        UISlidingPanel.OnHideDelegate onPanelHidden = (UISlidingPanel obj) =>
+                        UISlidingPanel.OnHideDelegate onPanelHidden = (UISlidingPanel hiddenPanel) =>
                         {
                             hidden = true;
                         };
@@ -2050,7 +2050,7 @@ public class QuizGUI : MonoBehaviour
                 {
                     bool visible = false;
 
-                    UISlidingPanel.OnShowDelegate onPanelShown = (UISlidingPanel obj) =>
+                    UISlidingPanel.OnShowDelegate onPanelShown = (UISlidingPanel shownPanel) =>
                     {
                         visible = true;
                     };
