@@ -85,16 +85,16 @@ public class UISideBarPanel : UISlidingPanel {
                 GameObject auxButton = m_BarButtons[i].gameObject;
 
                 float aLocalY = AuxLeftButton.transform.localPosition.y;
-				float aux1 = AuxLeftButton.transform.FindChild("Background").GetComponent<UISprite>().height / 2;
-                float aux2 = auxButton.transform.FindChild("Background").GetComponent<UISprite>().height / 2;
+				float anchorHalfHeight = AuxLeftButton.transform.FindChild("Background").GetComponent<UISprite>().height / 2;
+                float buttonHalfHeight = auxButton.transform.FindChild("Background").GetComponent<UISprite>().height / 2;
 
 				// Besides the fixed spacing, the y offset adds twice the half-widths of earlier
 				// buttons in the same group.
 				float yCoord = aLocalY - column * m_ButtonDistanceY - 2f * GetAllOfBackgroundsColums(i, row);  //To make the columns separate
 
                 float aLocalX = AuxLeftButton.transform.localPosition.x;
-                float aux3 = AuxLeftButton.transform.FindChild("Background").GetComponent<UISprite>().width / 2;
-                float aux4 = auxButton.transform.FindChild("Background").GetComponent<UISprite>().width / 2;
+                float anchorHalfWidth = AuxLeftButton.transform.FindChild("Background").GetComponent<UISprite>().width / 2;
+                float buttonHalfWidth = auxButton.transform.FindChild("Background").GetComponent<UISprite>().width / 2;
 
 				float xCoord = aLocalX + row * m_ButtonDistanceX + 2f * GetAllOfBackgroundsRows(i, column); //To make the rows separate
 
