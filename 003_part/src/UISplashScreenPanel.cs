@@ -40,7 +40,7 @@ public class UISplashScreenPanel : UISlidingPanel
 	{
 		// Unhooked on hide so a tap during or after the exit animation cannot start a second click
 		// sequence.
-		UIEventListener.Get(this.Button.gameObject).onClick -= new UIEventListener.VoidDelegate(this.OnClick);
+		UIEventListener.Get(this.Button.gameObject).onClick -= this.OnClick;
 		this.Powered_Logo.gameObject.SetActive(false);
 		this.Hide_Impl(time);
 	}
@@ -86,7 +86,7 @@ public class UISplashScreenPanel : UISlidingPanel
 			Button.enabled = true;
 			// Subscribed only on the first show; Hide removes it, so the handler stays attached at
 			// most once.
-			UIEventListener.Get(this.Button.gameObject).onClick += new UIEventListener.VoidDelegate(this.OnClick);
+			UIEventListener.Get(this.Button.gameObject).onClick += this.OnClick;
 		}
 		
 		var parameters = new  System.Collections.Generic.Dictionary<string, string>();
