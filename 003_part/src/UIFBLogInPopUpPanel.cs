@@ -30,10 +30,10 @@ public class UIFBLogInPopUpPanel : UISlidingPanel
         // The fade-out starts before the session opens and is not reversed anywhere in this panel.
         AutoFade.Instance.FadeOut().BeginCoroutine();
 
-        var fbd = FacebookConnectionManager.Instance;
-        fbd.OnConnectionSuccessful += OnFacebookConnected;
-        fbd.OnConnectionError += OnFacebookError;
-        fbd.OpenSession();
+        var facebookConnectionManager = FacebookConnectionManager.Instance;
+        facebookConnectionManager.OnConnectionSuccessful += OnFacebookConnected;
+        facebookConnectionManager.OnConnectionError += OnFacebookError;
+        facebookConnectionManager.OpenSession();
     }
     
     /// <summary>
@@ -42,9 +42,9 @@ public class UIFBLogInPopUpPanel : UISlidingPanel
     protected virtual void OnFacebookConnected(string oAuth)
     {
         /* Unsubscribe */
-        var fbd = FacebookConnectionManager.Instance;
-        fbd.OnConnectionSuccessful -= OnFacebookConnected;
-        fbd.OnConnectionError -= OnFacebookError;
+        var facebookConnectionManager = FacebookConnectionManager.Instance;
+        facebookConnectionManager.OnConnectionSuccessful -= OnFacebookConnected;
+        facebookConnectionManager.OnConnectionError -= OnFacebookError;
 
         // After a successful link, listeners get the profile and the quiz returns to the previous
         // screen; on failure only OnError is raised.
@@ -69,9 +69,9 @@ public class UIFBLogInPopUpPanel : UISlidingPanel
     protected virtual void OnFacebookError(JsonError error)
     {
         /* Unsubscribe */
-        var fbd = FacebookConnectionManager.Instance;
-        fbd.OnConnectionSuccessful -= OnFacebookConnected;
-        fbd.OnConnectionError -= OnFacebookError;
+        var facebookConnectionManager = FacebookConnectionManager.Instance;
+        facebookConnectionManager.OnConnectionSuccessful -= OnFacebookConnected;
+        facebookConnectionManager.OnConnectionError -= OnFacebookError;
 
         if (OnError != null)
         {
