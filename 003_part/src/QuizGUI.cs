@@ -443,8 +443,7 @@ public class QuizGUI : MonoBehaviour
         Action retryAction = null;
         if (error != null && (error.Status == JsonStatus.PageNotFound || error.Status == JsonStatus.GatewayTimeout))
             retryAction = () => { ManualLoginPanel.Login(email, password); };
-        Action closeAction = null;
-        closeAction = () =>
+        Action closeAction = () =>
         {
             CoroutineExtensions.BeginCoroutine(ShowPanel(ManualLoginPanel, PanelTransitionTime, null));
         };
@@ -983,7 +982,7 @@ public class QuizGUI : MonoBehaviour
                DialogPanel.Title.text = error.Status.ToString();
                DialogPanel.Text.text = error.Error;
 
-           }else if((int)error.Status > -9999)
+           }else if(error.Status > JsonStatus.UnknownError)
             {
                 string title = Localization.Get("Error."+error.Status.ToString());
                 string description = Localization.Get("Error."+error.Error);
@@ -2019,7 +2018,7 @@ public class QuizGUI : MonoBehaviour
 
                     if (_currentPanel != panel)
                     {
-                        UISlidingPanel.OnHideDelegate onPanelHidden = (UISlidingPanel obj) =>
+                        UISlidingPanel.OnHideDelegate onPanelHidden = (UISlidingPanel hiddenPanel) =>
                         {
                             hidden = true;
                         };
@@ -2051,7 +2050,7 @@ public class QuizGUI : MonoBehaviour
                 {
                     bool visible = false;
 
-                    UISlidingPanel.OnShowDelegate onPanelShown = (UISlidingPanel obj) =>
+                    UISlidingPanel.OnShowDelegate onPanelShown = (UISlidingPanel shownPanel) =>
                     {
                         visible = true;
                     };
