@@ -1598,20 +1598,20 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 	{
 		
 		System.DateTime now = System.DateTime.Now;
-		System.TimeSpan time1 = _nextGameTime - now;
-		System.TimeSpan time2 = _doubleGamesTime - now;
-		System.TimeSpan time3 = _nextRequestTime - now;
+		System.TimeSpan timeToNextGame = _nextGameTime - now;
+		System.TimeSpan doubleGamesTimeLeft = _doubleGamesTime - now;
+		System.TimeSpan timeToNextRequest = _nextRequestTime - now;
 		
 		// The next-game countdown shows only while games are below the cap. Hours do not include
 		// whole days, so the timer is only correct for waits under 24 h.
-		if (time1.TotalSeconds > 0 && m_MaxGames != m_AvailableGames)
+		if (timeToNextGame.TotalSeconds > 0 && m_MaxGames != m_AvailableGames)
 		{
 			NextGameTimeLabel.gameObject.SetActive(true);
             Background2.SetActive(true);
 			NextGameTimeLabel.text = String.Format("{0:D2}:{1:D2}:{2:D2}",
-				time1.Hours,
-				time1.Minutes,
-				time1.Seconds);
+				timeToNextGame.Hours,
+				timeToNextGame.Minutes,
+				timeToNextGame.Seconds);
 
             QuizManager.m_CanRealoadGetMoreGames = true;
 		}
@@ -1629,17 +1629,17 @@ public class UIGetMoreGamesPanel : UISlidingPanel
             }
         }
 		
-		if (time2.TotalSeconds > 0)
+		if (doubleGamesTimeLeft.TotalSeconds > 0)
 		{
             foreach (var label in DoubleGamesTimeLabels) {
                 label.gameObject.SetActive(true);
 			    // Shows whole days, then hh:mm:ss. For example, 90061 s displays as "01
 			    // 01:01:01".
 			    label.text = String.Format("{0:D2}   {1:D2}:{2:D2}:{3:D2}",
-				    (int) Math.Truncate(time2.TotalDays),
-				    time2.Hours,
-				    time2.Minutes,
-				    time2.Seconds);
+				    (int) Math.Truncate(doubleGamesTimeLeft.TotalDays),
+				    doubleGamesTimeLeft.Hours,
+				    doubleGamesTimeLeft.Minutes,
+				    doubleGamesTimeLeft.Seconds);
             }
 		}
 		else
@@ -1651,7 +1651,7 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 
 		// Stays true every frame until the server answers, or fails, and moves the request time
 		// forward. The _retrievingAvailableGames flag keeps this to one request at a time.
-		if (time3.TotalSeconds <= 0)
+		if (timeToNextRequest.TotalSeconds <= 0)
 		{
 			GetAvailableGamesInformation().BeginCoroutine();
 		}
