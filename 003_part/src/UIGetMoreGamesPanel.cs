@@ -1276,13 +1276,13 @@ public class UIGetMoreGamesPanel : UISlidingPanel
 						Backend.DoubleGames(DoubleGamesPeriod.Forever, (purchaseReceipts.Count > 0) ? purchaseReceipts[purchaseReceipts.Count - 1] : null,
 							(int nummaxgames, bool transactionInProgress) =>
 							{
-								Dictionary<string, string> parametersetyty = new Dictionary<string, string>
+								Dictionary<string, string> successParameters = new Dictionary<string, string>
 								{
 									{"userid", MonoBehaviourSingleton<Analytics>.Instance.LocalStorage.GetUserId()},
 									{"num_games",MonoBehaviourSingleton<Analytics>.Instance.CurrentGames.ToString()},
 									{"current_points", MonoBehaviourSingleton<Analytics>.Instance.CurrentPoints.ToString() }
 								};
-								MonoBehaviourSingleton<Analytics>.Instance.SendEvent("getGames_double_forever_succed", parametersetyty);
+								MonoBehaviourSingleton<Analytics>.Instance.SendEvent("getGames_double_forever_succed", successParameters);
 								
 								fade.Color = previousColor;
 								fade.FadeIn().BeginCoroutine();
