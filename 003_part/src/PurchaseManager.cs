@@ -206,16 +206,16 @@ public class PurchaseManager : MonoBehaviour
 				{
 					// Sorting by rows fills each row across before moving down: with 3 per row,
 					// index 4 goes to row 1, column 1.
-					column = (int)(i%m_NumberOfElements);
-					row = (int)(i/m_NumberOfElements);
+					column = i%m_NumberOfElements;
+					row = i/m_NumberOfElements;
 				}
 				else
 				{
 					//Por defecto es por columnas por eso la row se reajusta con el "volumen" el sitio que ocupa 
-					row = (int)(i%m_NumberOfElements);
+					row = i%m_NumberOfElements;
 					// By default each column fills downward first: with 3 per column, index 4 goes
 					// to row 1, column 1 and index 2 to row 2, column 0.
-					column = (int)(i/m_NumberOfElements);
+					column = i/m_NumberOfElements;
 				}
 				//Sacamos el siguiente elemento
 				GameObject nextObject = buttons[i];
