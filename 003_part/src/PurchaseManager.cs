@@ -220,28 +220,28 @@ public class PurchaseManager : MonoBehaviour
 				//Sacamos el siguiente elemento
 				GameObject nextObject = buttons[i];
 				float posY = first.transform.localPosition.y;
-				float firstYPos = (first.transform.FindChild("Background").GetComponent<UISprite>().height)/2;
-				float nextYPos = (nextObject.transform.FindChild("Background").GetComponent<UISprite>().height)/2;
+				float firstHalfHeight = (first.transform.FindChild("Background").GetComponent<UISprite>().height)/2;
+				float nextHalfHeight = (nextObject.transform.FindChild("Background").GetComponent<UISprite>().height)/2;
 				
 				// The step down uses the half-heights of the first and current buttons plus the
 				// spacing, so it assumes every button is as tall as these two. For example,
 				// heights of 100 and a spacing of 10 give a step of -110 per row.
-				float finalPosY =  posY + row*(-firstYPos-m_ButtonDistance.y-nextYPos);
+				float finalPosY =  posY + row*(-firstHalfHeight-m_ButtonDistance.y-nextHalfHeight);
 				
 				
 				float firstPosX = first.transform.localPosition.x;
-				float firstXSizeSprite = (first.transform.FindChild("Background").GetComponent<UISprite>().width)/2;
-				float NextPosX = (nextObject.transform.FindChild("Background").GetComponent<UISprite>().width)/2;
+				float firstHalfWidth = (first.transform.FindChild("Background").GetComponent<UISprite>().width)/2;
+				float nextHalfWidth = (nextObject.transform.FindChild("Background").GetComponent<UISprite>().width)/2;
 				
 				// The horizontal step is built the same way from half-widths and
 				// m_ButtonDistance.x.
-				float finalPosX = firstPosX + column*((firstXSizeSprite)+m_ButtonDistance.x+NextPosX);
+				float finalPosX = firstPosX + column*((firstHalfWidth)+m_ButtonDistance.x+nextHalfWidth);
 				
-				Vector3 reposition2 = nextObject.transform.localPosition;
-				reposition2.y = finalPosY;
-				reposition2.x = finalPosX;
+				Vector3 nextPosition = nextObject.transform.localPosition;
+				nextPosition.y = finalPosY;
+				nextPosition.x = finalPosX;
 				//Por fin ponemos el objeto hermano en su sitio
-				nextObject.transform.localPosition = reposition2;
+				nextObject.transform.localPosition = nextPosition;
 			}
 			// The content height is taken from the lowest button: the last one by rows, the last
 			// of the first column by columns.
