@@ -140,7 +140,7 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 	{
 		// Used when a request retried after a bad-request login fails; reports the error without
 		// queueing again, which prevents an endless retry loop.
-		Action<JsonError> onError2 = error =>
+		Action<JsonError> onRetryError = error =>
 		{
 			if (OnGraphRequestError != null) OnGraphRequestError(error);
 			if (completionHandler != null)
@@ -163,7 +163,7 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 			if (parameters == null) parameters = new Dictionary<string, object>();
 			if (!parameters.ContainsKey(FacebookApi_AccessToken)) parameters[FacebookApi_AccessToken] = GetAccessToken();
 
-			P31Facebook.instance.graphRequest(path, verb, parameters, (error, obj) =>
+			P31Facebook.instance.graphRequest(path, verb, parameters, (error, response) =>
 			{
 				// When completionHandler is null, neither the completion nor the error events
 				// fire.
@@ -180,22 +180,22 @@ public class FacebookConnectionManager : MonoBehaviourSingleton<FacebookConnecti
 						result = new JsonError(JsonStatus.FacebookApiError, error);
 
 					if (result == null)
-						GraphRequestCompleted(obj);
+						GraphRequestCompleted(response);
 					else
 						GraphRequestError(P31Error.errorFromJson(MiniJSON.Json.Serialize(new Dictionary<string, object> { { "message", error } })));
 
-					completionHandler(result, obj);
+					completionHandler(result, response);
 				}
 			});
 		};
 
 		Action<JsonError> onError = error =>
 		{
-			// A bad request queues the request once more with onError2, which never re-queues. Any
+			// A bad request queues the request once more with onRetryError, which never re-queues. Any
 			// other error is reported directly.
 			if (error != null && error.Error == FacebookApi_BadRequest)
 			{
-				_waitingForValidSession.Add(new WaitingForValidSessionActions(executeRequest, onError2));
+				_waitingForValidSession.Add(new WaitingForValidSessionActions(executeRequest, onRetryError));
 				OpenSession();
 			}
 			else
