@@ -80,23 +80,23 @@ public static class SharingMenu
 		// Publish permissions are requested before the dialog; the dialog opens straight away,
 		// without waiting for that request to finish.
 		FacebookConnectionManager.Instance.ReauthorizeWithPublishPermissions(new string[] {"publish_actions", "publish_stream"}, FacebookConnectionManager.DefaultAudience.Friends);
-		Dictionary<string, string> d21 = new Dictionary<string, string>();
+		Dictionary<string, string> dialogParameters = new Dictionary<string, string>();
 		// Only non-empty values are sent; the picture is always set.
 		if (!string.IsNullOrEmpty(link)) 
 		{
-			d21["link"] = link;
+			dialogParameters["link"] = link;
 		}
 		if (!string.IsNullOrEmpty(subject)) {
-			d21["name"] = subject;
+			dialogParameters["name"] = subject;
 		}
 		if (!string.IsNullOrEmpty(dialogTitle)) {
-			d21["caption"] = dialogTitle;
+			dialogParameters["caption"] = dialogTitle;
 		}
 		if (!string.IsNullOrEmpty(text)) {
-			d21["description"] = text;
+			dialogParameters["description"] = text;
 		}
-		d21["picture"] = "http://assets.example/img/Logo.png";
-		FacebookConnectionManager.Instance.ShowDialog("stream.publish", d21);
+		dialogParameters["picture"] = "http://assets.example/img/Logo.png";
+		FacebookConnectionManager.Instance.ShowDialog("stream.publish", dialogParameters);
 		return;
 	}
 }
