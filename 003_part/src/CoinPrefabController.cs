@@ -96,11 +96,11 @@ public class CoinPrefabController : MonoBehaviour
 
             m_DescriptionLabel.text = description;
 
-            float x = 1.1f;
+            float l_HalfWidthScale = 1.1f;
             var l_CurrencyPos = m_CurrencyIcon.transform.localPosition;
             // The icon sits at the label's left edge plus 10% of half its width, e.g. label at x=0
             // and 200 wide puts the icon at x=-110.
-            l_CurrencyPos.x = m_DescriptionLabel.transform.localPosition.x - x * m_DescriptionLabel.width / 2.0f;
+            l_CurrencyPos.x = m_DescriptionLabel.transform.localPosition.x - l_HalfWidthScale * m_DescriptionLabel.width / 2.0f;
             m_CurrencyIcon.transform.localPosition = l_CurrencyPos;
 
             if (!string.IsNullOrEmpty(spriteInfo.m_Sale))
