@@ -79,7 +79,7 @@ public class UIGetMoreGamesBar : UISlidingPanel
 		else
 			this._nextRequestTime = now.AddSeconds(Math.Min(timeToNextGame, doubleGamesDuration));
 
-		Debug.LogError(("-----------"));
+		Debug.LogError("-----------");
 		Debug.Log("DoubleGamesStatus: " + doubleGamesStatus.ToString());
 		NormalSprite.SetActive(doubleGamesStatus == DoubleGamesStatus.Disabled);
 		WeekSprite.SetActive(doubleGamesStatus == DoubleGamesStatus.EnabledOneWeek);
