@@ -102,16 +102,16 @@ public class GeneralRanking
             var group = (Dictionary<string, object>)rankingObject[j];
             var rankings = new List<UserRanking>();
             string groupName = (string)group[GroupNameJsonProperty];
-            int current;
+            int playerPosition;
             // The player's position must be a JSON whole number, read as a long. Anything else,
             // including a missing key, gives 0.
-            try { current = (int)(long)group[PlayerPositionJsonProperty]; }
-            catch { current = 0; }
+            try { playerPosition = (int)(long)group[PlayerPositionJsonProperty]; }
+            catch { playerPosition = 0; }
 
-            List<object> rankings_ = (List<object>)group[GroupRankingJsonProperty];
-            for (int i = 0; i < rankings_.Count; i++)
+            List<object> userRankingList = (List<object>)group[GroupRankingJsonProperty];
+            for (int i = 0; i < userRankingList.Count; i++)
             {
-                var ranking = (Dictionary<string, object>)rankings_[i];
+                var ranking = (Dictionary<string, object>)userRankingList[i];
                 string nickname;
                 try { nickname = (string)ranking[UserNameJsonProperty]; }
                 catch { nickname = string.Empty; }
@@ -122,10 +122,10 @@ public class GeneralRanking
                 int points = int.Parse(ranking[UserPointsJsonProperty].ToString());
                 // Unlike points, the position must be a whole number in the JSON; a string or a
                 // decimal makes the cast throw.
-                int row = (int)(long)ranking[UserRankingJsonProperty];
-                rankings.Add(new UserRanking(nickname, avatarUrl, points, row));
+                int currentPosition = (int)(long)ranking[UserRankingJsonProperty];
+                rankings.Add(new UserRanking(nickname, avatarUrl, points, currentPosition));
             }
-            groupRankings.Add(new GroupRanking(groupName, current, rankings));
+            groupRankings.Add(new GroupRanking(groupName, playerPosition, rankings));
         }
 
         return new GeneralRanking(groupRankings);

@@ -141,10 +141,10 @@ public class RankingSummary
                 catch (Exception e) { UnityEngine.Debug.LogError(e.Message+"\n"+e.StackTrace); globalRanking = null; }
 
                 var groupRankings = new List<GroupRanking>();
-                List<object> rankings_ = (List<object>)ranking[GroupRankingJsonProperty];
-                for (int i = 0; i < rankings_.Count; i++)
+                List<object> userRankingList = (List<object>)ranking[GroupRankingJsonProperty];
+                for (int i = 0; i < userRankingList.Count; i++)
                 {
-                    var recordObj = (Dictionary<string, object>)rankings_[i];
+                    var recordObj = (Dictionary<string, object>)userRankingList[i];
                     string nickname;
                     try { nickname = (string)recordObj[UserNameJsonProperty]; }
                     catch { nickname = string.Empty; }
