@@ -42,12 +42,12 @@ public class UIUserRanking : MonoBehaviour
 
                 if (RankingLabel != null)
                 {
-                    int _currentPosition = value.CurrentPosition;
+                    int currentPosition = value.CurrentPosition;
 
                     // From and To are equal, so the position is shown without any counting
                     // animation.
-                    RankingLabel.From = _currentPosition;
-                    RankingLabel.To = _currentPosition;
+                    RankingLabel.From = currentPosition;
+                    RankingLabel.To = currentPosition;
 
                     RankingLabel.ResetToBeginning();
                 }
