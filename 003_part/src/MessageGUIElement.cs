@@ -61,9 +61,9 @@ public class MessageGUIElement : MonoBehaviour {
         }
         
         // Expects the shape {"data":{"url":...}}. A different shape throws here.
-        var dataDict = result as Dictionary<string,object>;
-        var resultDict = dataDict["data"] as Dictionary<string,object>;
-        var url = resultDict["url"] as string;
+        var resultDict = result as Dictionary<string,object>;
+        var dataDict = resultDict["data"] as Dictionary<string,object>;
+        var url = dataDict["url"] as string;
 
 		StartCoroutine(UpdateAvatar(url));  
     }
