@@ -144,11 +144,11 @@ public class MessageManager : UISlidingPanel {
                                                     Vector3.forward * sliderPack.transform.localPosition.z;
 		    }
 		    
-		    // aux is the scroll fraction, 0 at the top and 1 at the bottom. It drives the
+		    // scrollFraction is 0 at the top and 1 at the bottom. It drives the
 		    // scrollbar thumb along distance_to_slide.
-		    float aux = sliderPack.transform.localPosition.y - max_position_x_slide_panel;
-            aux /= ((messageCount - 1) * distance_between_elements - (max_position_x_slide_panel - min_position_x_slide_panel));
-		    slide.localPosition = slide_top_up.localPosition - Vector3.up * distance_to_slide * aux;
+		    float scrollFraction = sliderPack.transform.localPosition.y - max_position_x_slide_panel;
+            scrollFraction /= ((messageCount - 1) * distance_between_elements - (max_position_x_slide_panel - min_position_x_slide_panel));
+		    slide.localPosition = slide_top_up.localPosition - Vector3.up * distance_to_slide * scrollFraction;
         }
 
         TimeSpan difference = DateTime.Now - m_TimeStart;
@@ -311,9 +311,9 @@ public class MessageManager : UISlidingPanel {
 
                     }, 
 
-                        delegate(JsonError error2) {     
+                        delegate(JsonError checkError) {     
 
-                        QuizManager.LoadErrorPanel(error2);
+                        QuizManager.LoadErrorPanel(checkError);
 
                     })); 
                }
