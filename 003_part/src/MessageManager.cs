@@ -403,13 +403,13 @@ public class MessageManager : UISlidingPanel {
     protected virtual void Accept() 
 	{
         m_AcceptButton.enabled = false;
-        int numAskers = 0;
-        int numGivers = 0;
+        int gamesToAdd = 0;
+        int numSelected = 0;
         List<string> askersID = new List<string>();
         Stack<string> _id_users = new Stack<string>();
 		foreach (MessageGUIElement mge in messages) {
 			if(mge.selected){
-                numGivers++;
+                numSelected++;
                 // Selected ask rows trigger a send to that friend. Their requests are deleted only
                 // after the dialog closes.
                 if (mge.is_asking)
@@ -420,16 +420,16 @@ public class MessageManager : UISlidingPanel {
                 }
 				else 
 				{
-                    // Selected give rows credit one game each, counted in numAskers despite its
-                    // name, and their requests are deleted at once.
-                    numAskers ++;
+                    // Selected give rows credit one game each, counted in gamesToAdd, and their
+                    // requests are deleted at once.
+                    gamesToAdd ++;
                     DeleteRequest (mge.request_id_user);
 				}
 			}
 		}
 
-        if (numAskers > 0)
-            AddGames(numAskers);
+        if (gamesToAdd > 0)
+            AddGames(gamesToAdd);
         
         // With nothing to send, the panel returns to the menu straight away. Otherwise the dialog
         // callbacks do it.
