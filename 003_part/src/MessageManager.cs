@@ -406,7 +406,7 @@ public class MessageManager : UISlidingPanel {
         int gamesToAdd = 0;
         int numSelected = 0;
         List<string> askersID = new List<string>();
-        Stack<string> _id_users = new Stack<string>();
+        Stack<string> askersRequestIds = new Stack<string>();
 		foreach (MessageGUIElement mge in messages) {
 			if(mge.selected){
                 numSelected++;
@@ -415,7 +415,7 @@ public class MessageManager : UISlidingPanel {
                 if (mge.is_asking)
                 {
                     askersID.Add(mge.friendId);
-                    _id_users.Push(mge.request_id_user);
+                    askersRequestIds.Push(mge.request_id_user);
                     Debug.LogError("elem.friendId + " + mge.friendId + " request_id(BORRA) " + mge.request_id_user);
                 }
 				else 
@@ -434,7 +434,7 @@ public class MessageManager : UISlidingPanel {
         // With nothing to send, the panel returns to the menu straight away. Otherwise the dialog
         // callbacks do it.
         if (askersID.Count > 0)
-            SendGameToFriends(askersID, _id_users);
+            SendGameToFriends(askersID, askersRequestIds);
         else
             QuizManager.GoToMenu();
 	}
