@@ -211,14 +211,14 @@ public class ScorePredictionResult
 	{
 		if (json != null)
 		{
-			int num;
+			int matchNumber;
 			try
 			{
-				num = int.Parse(json[ScorePredictionResult.MatchNumberJsonProperty].ToString());
+				matchNumber = int.Parse(json[ScorePredictionResult.MatchNumberJsonProperty].ToString());
 			}
 			catch
 			{
-				num = 0;
+				matchNumber = 0;
 			}
 			string betUrl = json[ScorePredictionResult.BetUrlJsonProperty].ToString();
 			int localTeam = int.Parse(json[ScorePredictionResult.LocalTeamJsonProperty].ToString());
@@ -234,7 +234,7 @@ public class ScorePredictionResult
 			int userVisitingScore = int.Parse(json[ScorePredictionResult.UserVisitingScoreJsonProperty].ToString());
 			int betAmount = int.Parse(json[ScorePredictionResult.BetAmountJsonProperty].ToString());
 			int wonAmount = int.Parse(json[ScorePredictionResult.WonAmountJsonProperty].ToString());
-			return new ScorePredictionResult(betUrl, num, localTeam, visitingTeam, localScore, visitingScore, userLocalScore, userVisitingScore, oddsDraw, oddsLocalTeam, oddsVisitingTeam, betAmount, wonAmount);
+			return new ScorePredictionResult(betUrl, matchNumber, localTeam, visitingTeam, localScore, visitingScore, userLocalScore, userVisitingScore, oddsDraw, oddsLocalTeam, oddsVisitingTeam, betAmount, wonAmount);
 		}
 		return null;
 	}
