@@ -200,13 +200,13 @@ public class MatchInformation
             catch { culture = System.Globalization.CultureInfo.CurrentCulture; }
             // Only the first letter of the weekday name is made upper case, since some languages
             // write day names in lower case.
-            var data = Date.ToString("dddd", culture).ToCharArray();
-            data[0] = char.ToUpperInvariant(data[0]);
+            var dayName = Date.ToString("dddd", culture).ToCharArray();
+            dayName[0] = char.ToUpperInvariant(dayName[0]);
             var dtf = culture.DateTimeFormat;
             // The date and time are formatted with the patterns of the chosen culture but the
             // names of the current culture. For example, this might read "Sunday, 13/07/2014
             // 21:00".
-            return new string(data) + ", " + Date.ToString(dtf.ShortDatePattern) + "   " + Date.ToString(dtf.ShortTimePattern);
+            return new string(dayName) + ", " + Date.ToString(dtf.ShortDatePattern) + "   " + Date.ToString(dtf.ShortTimePattern);
 		}
 	}
 
@@ -313,23 +313,23 @@ public class MatchInformation
     {
         if (json != null)
         {
-            object obj;
+            object jsonValue;
 
             int? id = null;
-            if (json.TryGetValue(MatchIdJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(MatchIdJsonProperty, out jsonValue) && jsonValue != null)
             {
                 // The id may come as a number or as a numeric string; a missing key or a null
                 // value leaves it null.
-                id = int.Parse(obj.ToString());
+                id = int.Parse(jsonValue.ToString());
             }
 
             int matchNumber = int.Parse(json[MatchNumberJsonProperty].ToString());
 
             // A missing or null "editable" value means the match is editable.
             Status status = Status.Editable;
-            if (json.TryGetValue(EditableJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(EditableJsonProperty, out jsonValue) && jsonValue != null)
             {
-                status = (Status)int.Parse(obj.ToString());
+                status = (Status)int.Parse(jsonValue.ToString());
             }
             
             // These keys must be present with a non-null value; otherwise a KeyNotFoundException
@@ -340,15 +340,15 @@ public class MatchInformation
             DateTime date = json[DateJsonProperty].ToString().ParseDatetime().ToLocalTime();
 
             string localTeamUrl = null;
-            if (json.TryGetValue(LocalTeamUrlJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(LocalTeamUrlJsonProperty, out jsonValue) && jsonValue != null)
             {
-                localTeamUrl = obj.ToString();
+                localTeamUrl = jsonValue.ToString();
             }
 
             string visitingTeamUrl = null;
-            if (json.TryGetValue(VisitingTeamUrlJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(VisitingTeamUrlJsonProperty, out jsonValue) && jsonValue != null)
             {
-                visitingTeamUrl = obj.ToString();
+                visitingTeamUrl = jsonValue.ToString();
             }
             
             int localTeam = int.Parse(json[LocalTeamJsonProperty].ToString());
@@ -362,15 +362,15 @@ public class MatchInformation
 
             // Scores missing from the JSON stay at -1, meaning not played yet.
             int localScore = -1;
-            if (json.TryGetValue(LocalScoreJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(LocalScoreJsonProperty, out jsonValue) && jsonValue != null)
             {
-                localScore = int.Parse(obj.ToString());
+                localScore = int.Parse(jsonValue.ToString());
             }
 
             int visitingScore = -1;
-            if (json.TryGetValue(VisitingScoreJsonProperty, out obj) && obj != null)
+            if (json.TryGetValue(VisitingScoreJsonProperty, out jsonValue) && jsonValue != null)
             {
-                visitingScore = int.Parse(obj.ToString());
+                visitingScore = int.Parse(jsonValue.ToString());
             }
 
             // The full constructor is used, because the shorter one sets both scores to 0 and so
