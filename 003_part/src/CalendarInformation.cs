@@ -24,9 +24,9 @@ public class CalendarInformation
 	/// <summary>
 	/// Null days give an empty list and null entries are skipped.
 	/// </summary>
-	public CalendarInformation(DateTime utcServerTime, IEnumerable<DayInformation> days)
+	public CalendarInformation(DateTime serverTime, IEnumerable<DayInformation> days)
 	{
-		ServerTime = utcServerTime;
+		ServerTime = serverTime;
 		_days = new List<DayInformation>();
 
 		if (days != null)
@@ -44,7 +44,7 @@ public class CalendarInformation
 		if (json != null)
 		{
 			// The server time is parsed and then converted to device local time, so ServerTime is
-			// local despite the constructor parameter name.
+			// local.
 			DateTime serverTime = SystemJsonExtensions.ParseDatetime(json[ServerTimeJsonProperty].ToString()).ToLocalTime();
 			List<DayInformation> days = new List<DayInformation>();
 
