@@ -183,7 +183,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	
 	protected static readonly string MonthRankingString = "Monthly_";
 	
-	protected GeneralRanking _rankingSummary;
+	protected GeneralRanking _generalRanking;
 	
 	protected RankingType _rankingType;
 	
@@ -247,11 +247,11 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	
 	public GeneralRanking GeneralRanking
 	{
-		get	{ return _rankingSummary; }
+		get	{ return _generalRanking; }
 		
 		set
 		{
-			_rankingSummary = value;
+			_generalRanking = value;
 			
 			_groupMonthRanking = null;
 			_groupSeasonRanking = null;
@@ -265,7 +265,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			string groupName = null;
 			// Cached rankings were cleared above, so a null summary or null list leaves every tab
 			// hidden and opens the search panel.
-			if(_rankingSummary != null && value.GroupRankings != null)
+			if(_generalRanking != null && value.GroupRankings != null)
 			{
 				foreach(GroupRanking groupRanking in value.GroupRankings)
 				{
