@@ -169,7 +169,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
   public GameObject m_Prize_3_Season;
 
  
-  protected Vector3 m_Vect;
+  protected Vector3 m_BackgroundPosition;
 
   protected int m_LastBanerPosition;
 
@@ -892,9 +892,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 
       // The player row moves its background 7.4 down from the stored position. A row whose x still
       // matches is put back first, so the shift from a previous call is undone and never stacks.
-      if(m_Vect.x == rankingUI.GeneralBackground.transform.localPosition.x)
+      if(m_BackgroundPosition.x == rankingUI.GeneralBackground.transform.localPosition.x)
       {
-        rankingUI.GeneralBackground.transform.localPosition = m_Vect;
+        rankingUI.GeneralBackground.transform.localPosition = m_BackgroundPosition;
       }
 
 			// The player's row is found by comparing positions with the player's position, not by
@@ -905,7 +905,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 				rankingUI.Background.color = PlayerRankingBackgroundColor;
 				rankingUI.GeneralBackground.spriteName = "userrank_highlight_back";
 				rankingUI.GeneralBackground.color = Color.white;
-				rankingUI.GeneralBackground.transform.localPosition = new Vector3(m_Vect.x, m_Vect.y-7.4f, m_Vect.z);
+				rankingUI.GeneralBackground.transform.localPosition = new Vector3(m_BackgroundPosition.x, m_BackgroundPosition.y-7.4f, m_BackgroundPosition.z);
 				rankingUI.RankingLabel.GetComponent<UILabel>().color = PlayerRankingPositionFontColor;
 				rankingUI.PointsLabel.color = PlayerRankingPointsFontColor; 
 				rankingUI.NicknameLabel.color = PlayerRankingNicknameFontColor; 
