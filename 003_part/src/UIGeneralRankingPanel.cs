@@ -1001,9 +1001,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
@@ -1029,9 +1029,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
@@ -1055,9 +1055,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = SelectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = SelectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
@@ -1082,9 +1082,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = SelectedGroupLabelColor;
+				label.color = SelectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = SelectedGroupBackgroundColor;
 			
