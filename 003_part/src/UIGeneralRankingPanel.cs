@@ -798,29 +798,29 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	/// </summary>
 	protected virtual void UpdateSearchResults(IEnumerable<GroupRankingDescription> groups)
 	{
-		int number = 0;
+		int rowIndex = 0;
 		if(groups != null)
 		{
 			foreach(var groupDescription in groups)
 			{
-				while(number < Groups.Count && Groups[number] == null)
-					++number;
-				if(number >= Groups.Count)
+				while(rowIndex < Groups.Count && Groups[rowIndex] == null)
+					++rowIndex;
+				if(rowIndex >= Groups.Count)
 					break;
 			
 				if(groupDescription != null)
 				{
-					if(Groups[number] != null)
+					if(Groups[rowIndex] != null)
 					{
-						Groups[number].GroupRankingDescription = groupDescription;
-						Groups[number].gameObject.SetActive(true);
-						++number;
+						Groups[rowIndex].GroupRankingDescription = groupDescription;
+						Groups[rowIndex].gameObject.SetActive(true);
+						++rowIndex;
 					}
 				}
 			}
 		}
 		
-		for(int i = number; i < Groups.Count; ++i)
+		for(int i = rowIndex; i < Groups.Count; ++i)
 		{
 			if(Groups[i] != null)
 				Groups[i].gameObject.SetActive(false);
