@@ -179,8 +179,8 @@ public class MessageManager : UISlidingPanel {
                     UISprite clock = messages[i].gameObject.GetComponentInChildren("Clock", typeof(UISprite)) as UISprite;
                     clock.enabled = true;
 
-                    UILabel text = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
-                    text.enabled = true;
+                    UILabel waitTitle = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
+                    waitTitle.enabled = true;
 
                     UILabel time = messages[i].gameObject.GetComponentInChildren("Time", typeof(UILabel)) as UILabel; 
                     // Remaining seconds shown as hh:mm:ss. For example, 3725 gives 01:02:05.
@@ -210,8 +210,8 @@ public class MessageManager : UISlidingPanel {
                     UISprite clock = messages[i].gameObject.GetComponentInChildren("Clock", typeof(UISprite)) as UISprite;
                     clock.enabled = false;
 
-                    UILabel text = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
-                    text.enabled = false;
+                    UILabel waitTitle = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
+                    waitTitle.enabled = false;
 
                     UILabel time = messages[i].gameObject.GetComponentInChildren("Time", typeof(UILabel)) as UILabel;
                     time.enabled = false;
