@@ -144,11 +144,11 @@ public class MessageManager : UISlidingPanel {
                                                     Vector3.forward * sliderPack.transform.localPosition.z;
 		    }
 		    
-		    // aux is the scroll fraction, 0 at the top and 1 at the bottom. It drives the
+		    // scrollFraction is 0 at the top and 1 at the bottom. It drives the
 		    // scrollbar thumb along distance_to_slide.
-		    float aux = sliderPack.transform.localPosition.y - max_position_x_slide_panel;
-            aux /= ((messageCount - 1) * distance_between_elements - (max_position_x_slide_panel - min_position_x_slide_panel));
-		    slide.localPosition = slide_top_up.localPosition - Vector3.up * distance_to_slide * aux;
+		    float scrollFraction = sliderPack.transform.localPosition.y - max_position_x_slide_panel;
+            scrollFraction /= ((messageCount - 1) * distance_between_elements - (max_position_x_slide_panel - min_position_x_slide_panel));
+		    slide.localPosition = slide_top_up.localPosition - Vector3.up * distance_to_slide * scrollFraction;
         }
 
         TimeSpan difference = DateTime.Now - m_TimeStart;
@@ -179,8 +179,8 @@ public class MessageManager : UISlidingPanel {
                     UISprite clock = messages[i].gameObject.GetComponentInChildren("Clock", typeof(UISprite)) as UISprite;
                     clock.enabled = true;
 
-                    UILabel text = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
-                    text.enabled = true;
+                    UILabel waitTitle = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
+                    waitTitle.enabled = true;
 
                     UILabel time = messages[i].gameObject.GetComponentInChildren("Time", typeof(UILabel)) as UILabel; 
                     // Remaining seconds shown as hh:mm:ss. For example, 3725 gives 01:02:05.
@@ -210,8 +210,8 @@ public class MessageManager : UISlidingPanel {
                     UISprite clock = messages[i].gameObject.GetComponentInChildren("Clock", typeof(UISprite)) as UISprite;
                     clock.enabled = false;
 
-                    UILabel text = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
-                    text.enabled = false;
+                    UILabel waitTitle = messages[i].gameObject.GetComponentInChildren("WaitTitle", typeof(UILabel)) as UILabel;
+                    waitTitle.enabled = false;
 
                     UILabel time = messages[i].gameObject.GetComponentInChildren("Time", typeof(UILabel)) as UILabel;
                     time.enabled = false;
@@ -311,9 +311,9 @@ public class MessageManager : UISlidingPanel {
 
                     }, 
 
-                        delegate(JsonError error2) {     
+                        delegate(JsonError checkError) {     
 
-                        QuizManager.LoadErrorPanel(error2);
+                        QuizManager.LoadErrorPanel(checkError);
 
                     })); 
                }
@@ -403,38 +403,38 @@ public class MessageManager : UISlidingPanel {
     protected virtual void Accept() 
 	{
         m_AcceptButton.enabled = false;
-        int numAskers = 0;
-        int numGivers = 0;
+        int gamesToAdd = 0;
+        int numSelected = 0;
         List<string> askersID = new List<string>();
-        Stack<string> _id_users = new Stack<string>();
+        Stack<string> askersRequestIds = new Stack<string>();
 		foreach (MessageGUIElement mge in messages) {
 			if(mge.selected){
-                numGivers++;
+                numSelected++;
                 // Selected ask rows trigger a send to that friend. Their requests are deleted only
                 // after the dialog closes.
                 if (mge.is_asking)
                 {
                     askersID.Add(mge.friendId);
-                    _id_users.Push(mge.request_id_user);
+                    askersRequestIds.Push(mge.request_id_user);
                     Debug.LogError("elem.friendId + " + mge.friendId + " request_id(BORRA) " + mge.request_id_user);
                 }
 				else 
 				{
-                    // Selected give rows credit one game each, counted in numAskers despite its
-                    // name, and their requests are deleted at once.
-                    numAskers ++;
+                    // Selected give rows credit one game each, counted in gamesToAdd, and their
+                    // requests are deleted at once.
+                    gamesToAdd ++;
                     DeleteRequest (mge.request_id_user);
 				}
 			}
 		}
 
-        if (numAskers > 0)
-            AddGames(numAskers);
+        if (gamesToAdd > 0)
+            AddGames(gamesToAdd);
         
         // With nothing to send, the panel returns to the menu straight away. Otherwise the dialog
         // callbacks do it.
         if (askersID.Count > 0)
-            SendGameToFriends(askersID, _id_users);
+            SendGameToFriends(askersID, askersRequestIds);
         else
             QuizManager.GoToMenu();
 	}

@@ -169,7 +169,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
   public GameObject m_Prize_3_Season;
 
  
-  protected Vector3 m_Vect;
+  protected Vector3 m_BackgroundPosition;
 
   protected int m_LastBanerPosition;
 
@@ -183,7 +183,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	
 	protected static readonly string MonthRankingString = "Monthly_";
 	
-	protected GeneralRanking _rankingSummary;
+	protected GeneralRanking _generalRanking;
 	
 	protected RankingType _rankingType;
 	
@@ -247,11 +247,11 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	
 	public GeneralRanking GeneralRanking
 	{
-		get	{ return _rankingSummary; }
+		get	{ return _generalRanking; }
 		
 		set
 		{
-			_rankingSummary = value;
+			_generalRanking = value;
 			
 			_groupMonthRanking = null;
 			_groupSeasonRanking = null;
@@ -265,7 +265,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			string groupName = null;
 			// Cached rankings were cleared above, so a null summary or null list leaves every tab
 			// hidden and opens the search panel.
-			if(_rankingSummary != null && value.GroupRankings != null)
+			if(_generalRanking != null && value.GroupRankings != null)
 			{
 				foreach(GroupRanking groupRanking in value.GroupRankings)
 				{
@@ -798,29 +798,29 @@ public class UIGeneralRankingPanel : UISlidingPanel
 	/// </summary>
 	protected virtual void UpdateSearchResults(IEnumerable<GroupRankingDescription> groups)
 	{
-		int number = 0;
+		int rowIndex = 0;
 		if(groups != null)
 		{
 			foreach(var groupDescription in groups)
 			{
-				while(number < Groups.Count && Groups[number] == null)
-					++number;
-				if(number >= Groups.Count)
+				while(rowIndex < Groups.Count && Groups[rowIndex] == null)
+					++rowIndex;
+				if(rowIndex >= Groups.Count)
 					break;
 			
 				if(groupDescription != null)
 				{
-					if(Groups[number] != null)
+					if(Groups[rowIndex] != null)
 					{
-						Groups[number].GroupRankingDescription = groupDescription;
-						Groups[number].gameObject.SetActive(true);
-						++number;
+						Groups[rowIndex].GroupRankingDescription = groupDescription;
+						Groups[rowIndex].gameObject.SetActive(true);
+						++rowIndex;
 					}
 				}
 			}
 		}
 		
-		for(int i = number; i < Groups.Count; ++i)
+		for(int i = rowIndex; i < Groups.Count; ++i)
 		{
 			if(Groups[i] != null)
 				Groups[i].gameObject.SetActive(false);
@@ -892,9 +892,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 
       // The player row moves its background 7.4 down from the stored position. A row whose x still
       // matches is put back first, so the shift from a previous call is undone and never stacks.
-      if(m_Vect.x == rankingUI.GeneralBackground.transform.localPosition.x)
+      if(m_BackgroundPosition.x == rankingUI.GeneralBackground.transform.localPosition.x)
       {
-        rankingUI.GeneralBackground.transform.localPosition = m_Vect;
+        rankingUI.GeneralBackground.transform.localPosition = m_BackgroundPosition;
       }
 
 			// The player's row is found by comparing positions with the player's position, not by
@@ -905,7 +905,7 @@ public class UIGeneralRankingPanel : UISlidingPanel
 				rankingUI.Background.color = PlayerRankingBackgroundColor;
 				rankingUI.GeneralBackground.spriteName = "userrank_highlight_back";
 				rankingUI.GeneralBackground.color = Color.white;
-				rankingUI.GeneralBackground.transform.localPosition = new Vector3(m_Vect.x, m_Vect.y-7.4f, m_Vect.z);
+				rankingUI.GeneralBackground.transform.localPosition = new Vector3(m_BackgroundPosition.x, m_BackgroundPosition.y-7.4f, m_BackgroundPosition.z);
 				rankingUI.RankingLabel.GetComponent<UILabel>().color = PlayerRankingPositionFontColor;
 				rankingUI.PointsLabel.color = PlayerRankingPointsFontColor; 
 				rankingUI.NicknameLabel.color = PlayerRankingNicknameFontColor; 
@@ -1001,9 +1001,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
@@ -1029,9 +1029,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
@@ -1055,9 +1055,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = SelectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = SelectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = DeselectedGroupLabelColor;
+				label.color = DeselectedGroupLabelColor;
 			}
 			
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
@@ -1082,9 +1082,9 @@ public class UIGeneralRankingPanel : UISlidingPanel
 			GeneralRankingButton.GetComponentInChildren<UILabel>(true).color = DeselectedGroupLabelColor;
 			GeneralRankingButton.GetComponentInChildren<UISprite>(true).color = DeselectedGroupBackgroundColor;
 			
-			foreach(var text in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
+			foreach(var label in GroupRankingButton.GetComponentsInChildren<UILabel>(true))
 			{
-				text.color = SelectedGroupLabelColor;
+				label.color = SelectedGroupLabelColor;
 			}
 			GroupRankingButton.GetComponentInChildren<UISprite>(true).color = SelectedGroupBackgroundColor;
 			
