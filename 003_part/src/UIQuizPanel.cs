@@ -189,7 +189,7 @@ public class UIQuizPanel : UISlidingPanel
         GameObject resultPrefab = ResultPrefab.gameObject;
         // The prefab's layers are set first so that FindCameraForLayer finds the camera that draws
         // ResultsPanel.
-        resultPrefab.SetLayersRecursively((LayerMask)ResultsPanel.layer, true);
+        resultPrefab.SetLayersRecursively(ResultsPanel.layer, true);
         Vector3 spriteScale = ResultPrefab.SpriteScale;
         Camera camera = NGUITools.FindCameraForLayer(resultPrefab.layer);
         // The slot width is the smaller of an equal share of the camera's width and 1.33 sprite
@@ -249,10 +249,10 @@ public class UIQuizPanel : UISlidingPanel
         {
             // The first pass sets the label text colours. The second pass sets the background
             // colours.
-            UIButton aux = AnswerButtons[i].gameObject.GetComponent<UIButton>();
-            aux.enabled = true;
-            aux.hover = SelectedFontColor;
-            aux.defaultColor = NormalFontColor;
+            UIButton button = AnswerButtons[i].gameObject.GetComponent<UIButton>();
+            button.enabled = true;
+            button.hover = SelectedFontColor;
+            button.defaultColor = NormalFontColor;
             _answerLabels[i].text = answers[i];
             _answerLabels[i].color = NormalFontColor;
         }
@@ -298,13 +298,13 @@ public class UIQuizPanel : UISlidingPanel
             }
         }
 
-        int aux = _quiz.Results.Count;
+        int answeredCount = _quiz.Results.Count;
         // Markers at or after the answered count are reset, except the one at exactly that index,
         // which is highlighted as the current question.
         for (int i = results.Count; i < _results.Count; i++)
         {
-            // aux equals results.Count, so this is the marker for the next unanswered question.
-            if (i == aux)
+            // answeredCount equals results.Count, so this is the marker for the next unanswered question.
+            if (i == answeredCount)
             {
                 _results[i].SelectQuestion();
             }
@@ -435,7 +435,7 @@ public class UIQuizPanel : UISlidingPanel
         for (int i = 0; i < AnswerButtons.Length; i++)
         {
             UIButton button = AnswerButtons[i];
-            UILabel text = _answerLabels[i];
+            UILabel label = _answerLabels[i];
             button.gameObject.GetComponent<UIButton>().enabled = false;
             // Colour order: a wrong pick is red, the correct answer is green, every option turns
             // red on a timeout (SelectedAnswer < 0), and the remaining options turn back.
@@ -443,19 +443,19 @@ public class UIQuizPanel : UISlidingPanel
             {
                 button.defaultColor = ErrorBackgroundColor;
                 button.disabledColor = ErrorBackgroundColor;
-                text.color = ErrorFontColor;
+                label.color = ErrorFontColor;
             }
             else if (answer.CorrectAnswer == i)
             {
                 button.defaultColor = CorrectBackgroundColor;
                 button.disabledColor = CorrectBackgroundColor;
-                text.color = CorrectFontColor;
+                label.color = CorrectFontColor;
             }
             else if (answer.SelectedAnswer < 0)
             {
                 button.defaultColor = ErrorBackgroundColor;
                 button.disabledColor = ErrorBackgroundColor;
-                text.color = ErrorFontColor;
+                label.color = ErrorFontColor;
             }
             else
             {
@@ -493,7 +493,7 @@ public class UIQuizPanel : UISlidingPanel
         for (int i = 0; i < AnswerButtons.Length; i++)
         {
             UIButton button = AnswerButtons[i];
-            UILabel text = _answerLabels[i];
+            UILabel label = _answerLabels[i];
 
             if (selectedAnswer == i)
             {
@@ -503,20 +503,20 @@ public class UIQuizPanel : UISlidingPanel
                 {
                     button.defaultColor = NormalBackgroundColor;
                     button.disabledColor = NormalBackgroundColor;
-                    text.color = NormalFontColor;
+                    label.color = NormalFontColor;
                 }
                 else
                 {
                     button.defaultColor = SelectedBackgroundColor;
                     button.disabledColor = SelectedBackgroundColor;
-                    text.color = SelectedFontColor;
+                    label.color = SelectedFontColor;
                 }
             }
             else
             {
                 button.defaultColor = NormalBackgroundColor;
                 button.disabledColor = NormalBackgroundColor;
-                text.color = NormalFontColor;
+                label.color = NormalFontColor;
             }
 
             button.UpdateColor(false, false);
