@@ -127,11 +127,11 @@ public class UIQuizLoadingPanel : UISlidingPanel
 				yield return new WaitForSeconds(0.5f);
 				if (OnQuizLoaded != null)
 				{
-					Dictionary<string, string> dictionary = new Dictionary<string, string>();
-					dictionary.Add("userid", MonoBehaviourSingleton<Analytics>.Instance.LocalStorage.GetUserId());
-					dictionary.Add("num_partidas", MonoBehaviourSingleton<Analytics>.Instance.CurrentGames.ToString());
-					dictionary.Add("current_points", MonoBehaviourSingleton<Analytics>.Instance.CurrentPoints.ToString());
-					MonoBehaviourSingleton<Analytics>.Instance.SendEvent("game_start", dictionary);
+					Dictionary<string, string> parameters = new Dictionary<string, string>();
+					parameters.Add("userid", MonoBehaviourSingleton<Analytics>.Instance.LocalStorage.GetUserId());
+					parameters.Add("num_partidas", MonoBehaviourSingleton<Analytics>.Instance.CurrentGames.ToString());
+					parameters.Add("current_points", MonoBehaviourSingleton<Analytics>.Instance.CurrentPoints.ToString());
+					MonoBehaviourSingleton<Analytics>.Instance.SendEvent("game_start", parameters);
 					OnQuizLoaded(Backend, _numberOfQuestions);
 				}
 			}
