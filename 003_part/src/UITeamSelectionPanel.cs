@@ -286,8 +286,8 @@ public class UITeamSelectionPanel : UISlidingPanel
 					
 					UISpriteData teamData = m_SkinManager.m_Atlas.GetSprite (teamSprite.spriteName);
 					if (teamData != null) {
-						float sizeX = (float)teamData.width;
-						float sizeY = (float)teamData.height;
+						float sizeX = teamData.width;
+						float sizeY = teamData.height;
 					
 						teamSprite.width = (int)(sizeX * m_SkinManager.m_SpriteSize);
 						teamSprite.height = (int)(sizeY * m_SkinManager.m_SpriteSize);
