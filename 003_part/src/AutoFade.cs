@@ -224,12 +224,12 @@ public class AutoFade : MonoBehaviourSingleton<AutoFade>
 		}
 		else
 		{
-			foreach (TweenColor tweenColor2 in this.LoadingBar)
+			foreach (TweenColor tweenColor in this.LoadingBar)
 			{
-				((MonoBehaviour)tweenColor2).enabled = false;
+				tweenColor.enabled = false;
 				// Outside the loading states the bar tweens stop and their colours follow the
 				// overlay alpha, so they fade along with it.
-				tweenColor2.value = this.ApplyAlpha(tweenColor2.to, this._currentAlpha);
+				tweenColor.value = this.ApplyAlpha(tweenColor.to, this._currentAlpha);
 			}
 			this._timeUntilNextTransition = 0f;
 			this._currentTransitionIndex = -1;
