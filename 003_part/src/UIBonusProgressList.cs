@@ -137,10 +137,10 @@ public class UIBonusProgressList : MonoBehaviour
             }
 
 			GameObject root = gameObject;
-			GameObject bonusProgressPrefabInstance = BonusProgressPrefab.gameObject;
+			GameObject bonusProgressPrefab = BonusProgressPrefab.gameObject;
 			// This changes the layer on the prefab object itself, so clones inherit the root's
 			// layer.
-			bonusProgressPrefabInstance.SetLayersRecursively(root.layer, true);
+			bonusProgressPrefab.SetLayersRecursively(root.layer, true);
 			
 			// Get every element height
 			Bounds bounds = (BonusProgressPrefab.transform).CalculateAbsoluteWidgetBounds(true);
@@ -157,7 +157,7 @@ public class UIBonusProgressList : MonoBehaviour
 			for(int index = 0; index < count; index++)
 			{
 				//Instanciate object
-				GameObject bonusProgress = NGUITools.AddChild(root, bonusProgressPrefabInstance);
+				GameObject bonusProgress = NGUITools.AddChild(root, bonusProgressPrefab);
 				UIBonusProgress bonusProgressUI = bonusProgress.GetComponent<UIBonusProgress>();
 				bonusProgressUI.m_QuizManager = m_QuizManager;
 				
