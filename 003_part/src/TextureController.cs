@@ -9,13 +9,13 @@ public class TextureController : MonoBehaviour
         // Reset runs before from.y is changed, so the tween restarts at its old start point.
         gameObject.GetComponent<TweenPosition>().ResetToBeginning();
 
-        var height = m_Anchorn.height;
-        var panelHeight = GetComponent<UITexture>().height;
+        var panelHeight = m_Anchorn.height;
+        var textureHeight = GetComponent<UITexture>().height;
         var localScale = this.transform.localScale.y;
 
         // Half the overflow of the scaled texture past the panel, e.g. scale 1, texture 1200,
         // panel 800 gives a start y of 200.
-        float move = ((localScale * panelHeight) - height) / 2;
+        float move = ((localScale * textureHeight) - panelHeight) / 2;
         gameObject.GetComponent<TweenPosition>().from.y = move;
     }
 }
